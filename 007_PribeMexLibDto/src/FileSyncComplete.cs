@@ -1,0 +1,9 @@
+namespace PribeMex.Lib.Dto
+{
+    /// <summary>
+    /// Empty record type, recognisable only by its type.
+    /// </summary>
+    public class FileSyncComplete : BaseModel
+    {
+    }
+}
