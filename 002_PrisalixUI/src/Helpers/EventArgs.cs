@@ -1,0 +1,17 @@
+using System;
+
+namespace Prisalix.UI.Helpers
+{
+	/// <summary>
+	///   Event arguments that carry one value.
+	/// </summary>
+	public class EventArgs<T> : EventArgs
+	{
+		public EventArgs(T value)
+		{
+			Value = value;
+		}
+
+		public T Value { get; }
+	}
+}
