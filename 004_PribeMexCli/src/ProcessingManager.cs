@@ -45,8 +45,8 @@ namespace PribeMex.Cli
                         // there is none.
                         var history = resultTask?.History?.FirstOrDefault(x => !(task.History?.Any(y => y.Id.Equals(x.Id)) ?? false));
                         // An error record is written only if the task still exists and the run
-                        // left either no entry or one with a Null result.
-                        if (resultTask != null && (history == null || history.Result == Common.Models.ScheduledTaskResult.Null))
+                        // left either no entry or one with a NotRunYet result.
+                        if (resultTask != null && (history == null || history.Result == Common.Models.ScheduledTaskResult.NotRunYet))
                         {
                             // An entry that already carries an error message is kept and marked
                             // failed in place of the new record.
@@ -59,7 +59,9 @@ namespace PribeMex.Cli
                                 h.ErrorMessage = "Process failed to finish, " + ex.Message;
                             }
                             resultTask.History = resultTask.History ?? new List<Common.Models.ScheduledTaskHistoryModel>();
-                            h.Result = Common.Models.ScheduledTaskResult.Error;
+                            h.Result = Common.Models.ScheduledTaskResult.Failure;
+                            // The failed run counts as today's run, as the programs' own records do.
+                            resultTask.IsNewSchedule = false;
                             h.ExportFinished = DateTime.Now;
                             resultTask.History.Add(h);
                             _scheduleManager.AddOrUpdateTask(resultTask);

@@ -78,7 +78,7 @@ namespace PribeMex.IFC
 				{
 					Trace.WriteLine(ex);
 					taskHistory.ErrorMessage = ex.Message;
-					taskHistory.Result = ScheduledTaskResult.Failed;
+					taskHistory.Result = ScheduledTaskResult.Failure;
 				}
 				finally
 				{

@@ -19,7 +19,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId)
+        public Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId)
         {
             var logModel = new RvtExtractLogModel(dataDropId)
             {
@@ -32,7 +32,7 @@ namespace PribeMex.Revit.DataBuilders
             var elements = GetElements();
             SetProgressText($"Elements - {elements.Count}");
             NotifyCollectionSize(elements.Count);
-            return new BuiltDataSet(BuildBaseModels(elements, revitLinkInstance), logModel, "elements", sourceFileModel);
+            return new Lib.Dto.BuiltDataSet(BuildBaseModels(elements, revitLinkInstance), logModel, "elements", sourceFileModel);
         }
 
         protected override string GetRvtSysAbbrev(Element element)

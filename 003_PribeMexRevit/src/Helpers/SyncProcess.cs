@@ -198,12 +198,11 @@ namespace PribeMex.Revit.Helpers
                             {
                                 // Element and room sets for a link are built once per placed
                                 // instance, so a link placed twice is uploaded twice with
-                                // different LinkInstanceId values. These sets and the completion
-                                // marker use the host's dataDropId, not dataDropByLinkId.
-                                ProcessElementAndRoomBuilder(linkedDocument, revitLinkInstance, linkedDocSourceFile, dataDropId);
+                                // different LinkInstanceId values.
+                                ProcessElementAndRoomBuilder(linkedDocument, revitLinkInstance, linkedDocSourceFile, dataDropByLinkId);
                             }
 
-                            MarkDocumentUploadComplete(linkedDocSourceFile, dataDropId);
+                            MarkDocumentUploadComplete(linkedDocSourceFile, dataDropByLinkId);
                         }
                     }
 
@@ -289,12 +288,9 @@ namespace PribeMex.Revit.Helpers
         {
             var remainingQueueSize = _dataUploaderService.GetApproxUploadRemainingSize();
 
-            // A new handler is attached on every call and is never removed, so a second call adds
-            // each increment twice.
-            _dataUploaderService.ProgressIncrement += count =>
-            {
-                _incrementCount += count;
-            };
+            // Detached first, so a second call does not add each increment twice.
+            _dataUploaderService.ProgressIncrement -= AddIncrement;
+            _dataUploaderService.ProgressIncrement += AddIncrement;
 
             _progressManager.Init(remainingQueueSize);
             _progressManager.SetStatusText($"Uploading {remainingQueueSize}");
@@ -312,6 +308,8 @@ namespace PribeMex.Revit.Helpers
                 Thread.Sleep(1000);
             }
         }
+
+        private void AddIncrement(int count) => _incrementCount += count;
 
         private List<RevitLinkInstance> GetLinkInstances(Document doc)
         {
@@ -416,7 +414,7 @@ namespace PribeMex.Revit.Helpers
 
         private void MarkDocumentUploadComplete(SourceFileModel sourceFileModel, int dataDropId)
         {
-            _dataUploaderService.AddItem(new BuiltDataSet(new List<BaseModel> { new FileSyncComplete() }, new RvtExtractLogModel(dataDropId)
+            _dataUploaderService.AddItem(new Lib.Dto.BuiltDataSet(new List<BaseModel> { new FileSyncComplete() }, new RvtExtractLogModel(dataDropId)
             {
                 RvtCollectorScope = "uploadComplete",
                 RvtElemFilter = "none"

@@ -112,28 +112,28 @@ namespace PribeMex.Common.Extensions
         }
 
         /// <summary>
-        /// The task is not read. The result is the current time cut to the minute, plus daysAhead
-        /// days. At 14:37:52 with daysAhead 2, that is 14:37:00 two days later.
+        /// The task's time of day, cut to the minute, on the day daysAhead days from today. With the
+        /// task at 14:37 and daysAhead 2, that is 14:37:00 two days later.
         /// </summary>
-        public static DateTime GetScheduledDateTime(this ScheduledTaskModel task, int daysAhead)
+        public static DateTime GetScheduledDateTime(this ScheduledTaskModel task, int daysAhead = 0)
         {
             var scheduledFirstTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day,
-                DateTime.Now.Hour, DateTime.Now.Minute, 0);
+                task.TimeOfDay.Hours, task.TimeOfDay.Minutes, 0);
             scheduledFirstTime = scheduledFirstTime.AddDays(daysAhead);
 
             return scheduledFirstTime;
         }
 
         /// <summary>
-        /// Checks daysAhead + 1 daily slots at the current minute. It keeps those from now up to,
-        /// but not including, now + daysAhead on a scheduled weekday. A negative daysAhead returns
-        /// an empty list.
+        /// Checks daysAhead + 1 daily slots at the task's time, from today. It keeps those from now
+        /// up to, but not including, now + daysAhead on a scheduled weekday. A negative daysAhead
+        /// returns an empty list.
         /// </summary>
         public static System.Collections.Generic.List<ScheduledTaskHistoryModel> GetFutureSessions(this ScheduledTaskModel task, int daysAhead)
         {
             var futureSessions = new System.Collections.Generic.List<ScheduledTaskHistoryModel>();
 
-            // Seconds are cut off, so this slot can be slightly earlier than now.
+            // Today's slot, left out when it has passed.
             var scheduledDateTime = task.GetScheduledDateTime(0);
             var now = DateTime.Now;
             var then = DateTime.Now.AddDays(daysAhead);

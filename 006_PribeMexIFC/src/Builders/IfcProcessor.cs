@@ -46,7 +46,7 @@ namespace PribeMex.IFC.Builders
 			_dataUploaderService.Start();
 
 			// Elements
-			var ifcElementExtractLog = new RvtExtractLogModel
+			var ifcElementExtractLog = new RvtExtractLogModel(0)
 			{
 				RvtElementCount = file.Elements.Count,
 				RvtElemFilter = "None",
@@ -56,7 +56,7 @@ namespace PribeMex.IFC.Builders
 			_dataUploaderService.AddItem(elementDataSet);
 
 			// Parameters
-			var ifcElementParameterLog = new RvtExtractLogModel
+			var ifcElementParameterLog = new RvtExtractLogModel(0)
 			{
 				RvtElementCount = file.ElementParameters.Count,
 				RvtElemFilter = "None",

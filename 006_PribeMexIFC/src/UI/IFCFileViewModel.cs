@@ -315,7 +315,7 @@ namespace PribeMex.IFC.UI
             {
                 // Built inside the try; if construction throws, the catch calls Close on the
                 // previous manager or on null.
-                _progressManager = new ProgressManager(true, 0, ImageHelper.IcoImagePath("WellaVoCloudIcon.ico"));
+                _progressManager = new ProgressManager(true, IntPtr.Zero, ImageHelper.IcoImagePath("WellaVoCloudIcon.ico"));
                 _progressManager.SetIndeterminate();
                 _ifcProcessor.ProcessFiles(_progressManager, InputFiles, _itemAsyncHelper.GetItemAsync());
                 _progressManager.Close(false);

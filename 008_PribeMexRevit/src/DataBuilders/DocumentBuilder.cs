@@ -24,7 +24,7 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 	{
 	}
 
-	public BuiltDataSet BuildDataSet(
+	public Lib.Dto.BuiltDataSet BuildDataSet(
 		RevitLinkInstance? revitLinkInstance,
 		SourceFileModel sourceFileModel,
 		int dataDropId
@@ -54,7 +54,7 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 		result.AddRange(GetProjectUnits());
 
 		//Done, return the dataSet object.
-		return new BuiltDataSet(result, harvestInfo, "documents", sourceFileModel);
+		return new Lib.Dto.BuiltDataSet(result, harvestInfo, "documents", sourceFileModel);
 	}
 
 	private DocumentModel GetStartView()

@@ -23,7 +23,7 @@ internal class DocumentSiteCompabilityBuilder : ElementBaseBuilder, IBuilder
 	{
 	}
 
-	public BuiltDataSet BuildDataSet(
+	public Lib.Dto.BuiltDataSet BuildDataSet(
 		RevitLinkInstance? revitLinkInstance,
 		SourceFileModel sourceFileModel,
 		int dataDropId
@@ -55,7 +55,7 @@ internal class DocumentSiteCompabilityBuilder : ElementBaseBuilder, IBuilder
 			result.Add(siteCompatibility);
 		}
 
-		var dataSet = new BuiltDataSet(result, harvestInfo, "documentSiteCompatibilities", sourceFileModel);
+		var dataSet = new Lib.Dto.BuiltDataSet(result, harvestInfo, "documentSiteCompatibilities", sourceFileModel);
 		return dataSet;
 	}
 

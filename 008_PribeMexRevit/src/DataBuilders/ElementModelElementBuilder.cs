@@ -134,12 +134,12 @@ internal partial class ElementModelElementBuilder : ElementBaseBuilder
 
 		elementModel.RvtSysAbbrev = GetRvtSysAbbrev(element);
 
-		// Takes the first non-null value in this order: panel MCB, panel subsystem abbreviation,
-		// system abbreviation, duct system type.
+		// Takes the first non-empty value in this order: panel MCB, panel subsystem abbreviation,
+		// system abbreviation, duct system type (an unset parameter reads as empty, not null).
 		elementModel.RvtSysType =
-			element.GetBuiltInParameterValue(BuiltInParameter.RBS_ELEC_PANEL_MCB_PARAM) ??
-			element.GetBuiltInParameterValue(BuiltInParameter.RBS_ELEC_PANEL_SUBSYSTEM_ABBREV_PARAM) ??
-			element.GetBuiltInParameterValue(BuiltInParameter.RBS_SYSTEM_ABBREVIATION_PARAM) ??
+			element.GetBuiltInParameterValue(BuiltInParameter.RBS_ELEC_PANEL_MCB_PARAM).IfEmpty(null) ??
+			element.GetBuiltInParameterValue(BuiltInParameter.RBS_ELEC_PANEL_SUBSYSTEM_ABBREV_PARAM).IfEmpty(null) ??
+			element.GetBuiltInParameterValue(BuiltInParameter.RBS_SYSTEM_ABBREVIATION_PARAM).IfEmpty(null) ??
 			element.GetBuiltInParameterValue(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM);
 	}
 }

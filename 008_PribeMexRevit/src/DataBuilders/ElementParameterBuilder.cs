@@ -33,7 +33,7 @@ internal class ElementParameterBuilder : ElementBaseBuilder, IBuilder
 		_annotationCategories = annotationCategories;
 	}
 
-	public BuiltDataSet BuildDataSet(
+	public Lib.Dto.BuiltDataSet BuildDataSet(
 		RevitLinkInstance? revitLinkInstance,
 		SourceFileModel sourceFileModel,
 		int dataDropId
@@ -83,7 +83,7 @@ internal class ElementParameterBuilder : ElementBaseBuilder, IBuilder
 		// The list built in the loop is replaced here, so only the deduplicated set is returned,
 		// in HashSet order.
 		result = _elementParameterModelsHashed.Cast<BaseModel>().ToList();
-		return new BuiltDataSet(result, harvestInfo, "elementParameters", sourceFileModel);
+		return new Lib.Dto.BuiltDataSet(result, harvestInfo, "elementParameters", sourceFileModel);
 	}
 
 	private List<Element> GetElements()

@@ -22,7 +22,7 @@ namespace PribeMex.Revit.DataBuilders
         /// <summary>
         /// A null link instance means the host document; otherwise the log records the link's id.
         /// </summary>
-        public BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
+        public Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
             int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -36,7 +36,7 @@ namespace PribeMex.Revit.DataBuilders
             SetProgressText($"Family Elements - {listElement.Count}");
             // The full count is reported before building so progress can be measured against it.
             NotifyCollectionSize(listElement.Count);
-            return new BuiltDataSet(
+            return new Lib.Dto.BuiltDataSet(
                 BuildBaseModels(listElement, revitLinkInstance), rvtExtractLogModel,
                 "elements", sourceFileModel);
         }

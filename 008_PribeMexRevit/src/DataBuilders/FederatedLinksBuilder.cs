@@ -20,7 +20,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet
+        public Lib.Dto.BuiltDataSet
             BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -91,7 +91,7 @@ namespace PribeMex.Revit.DataBuilders
                 }
             }
 
-            return new BuiltDataSet(models, rvtExtractLogModel,
+            return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel,
                 "federatedLinks", sourceFileModel);
         }
     }

@@ -20,7 +20,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
+        public Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
             int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -68,7 +68,7 @@ namespace PribeMex.Revit.DataBuilders
             }
 
 
-            return new BuiltDataSet(models.Cast<BaseModel>().ToList(), rvtExtractLogModel, "gridIntersects",
+            return new Lib.Dto.BuiltDataSet(models.Cast<BaseModel>().ToList(), rvtExtractLogModel, "gridIntersects",
                 sourceFileModel);
         }
 

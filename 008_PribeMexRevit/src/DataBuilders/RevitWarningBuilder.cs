@@ -21,7 +21,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(Autodesk.Revit.DB.RevitLinkInstance revitLinkInstance,
+        public Lib.Dto.BuiltDataSet BuildDataSet(Autodesk.Revit.DB.RevitLinkInstance revitLinkInstance,
             SourceFileModel sourceFileModel, int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -66,7 +66,7 @@ namespace PribeMex.Revit.DataBuilders
                 // ignored
             }
 
-            return new BuiltDataSet(models, rvtExtractLogModel,
+            return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel,
                 "revitWarnings", sourceFileModel);
         }
     }

@@ -21,7 +21,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
+        public Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
             int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -72,7 +72,7 @@ namespace PribeMex.Revit.DataBuilders
                 }
             }
 
-            return new BuiltDataSet(models, rvtExtractLogModel, "rooms", sourceFileModel);
+            return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel, "rooms", sourceFileModel);
         }
 
         internal List<Room> GetRoomSpatialElements()

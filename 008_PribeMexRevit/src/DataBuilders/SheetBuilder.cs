@@ -22,7 +22,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(Autodesk.Revit.DB.RevitLinkInstance revitLinkInstance,
+        public Lib.Dto.BuiltDataSet BuildDataSet(Autodesk.Revit.DB.RevitLinkInstance revitLinkInstance,
             SourceFileModel sourceFileModel, int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -71,7 +71,7 @@ namespace PribeMex.Revit.DataBuilders
                 }
             }
 
-            return new BuiltDataSet(models, rvtExtractLogModel, "sheets", sourceFileModel);
+            return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel, "sheets", sourceFileModel);
         }
     }
 }

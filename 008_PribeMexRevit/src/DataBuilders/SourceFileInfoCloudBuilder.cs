@@ -20,7 +20,7 @@ namespace PribeMex.Revit.DataBuilders
         {
         }
 
-        public BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
+        public Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel,
             int dataDropId)
         {
             var rvtExtractLogModel = new RvtExtractLogModel(dataDropId)
@@ -72,7 +72,7 @@ namespace PribeMex.Revit.DataBuilders
                 models.Add(model);
             }
 
-            return new BuiltDataSet(models, rvtExtractLogModel,
+            return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel,
                 "sourceFileCloudInfos", sourceFileModel);
         }
 

@@ -36,9 +36,8 @@ namespace PribeMex.Common.UI.ViewModel
 
         private void Authenticate(PasswordBox passwordBox)
         {
-            // Assumes the PasswordBox sits directly in a Grid that is the window's content. This
-            // cast runs outside the try, so a failure here is not shown as a login error.
-            var window = (Window) ((Grid) passwordBox.Parent).Parent;
+            // The window holding the PasswordBox, wherever the layout nests it.
+            var window = Window.GetWindow(passwordBox);
 
             try
             {

@@ -442,9 +442,9 @@ namespace PribeMex.Common.UI.ViewModel
 
                 if (foundFailedTask != null)
                 {
-                    // A failure is recorded only when the run left no node or left one with an
-                    // Unknown result. Any other recorded result is kept as it is.
-                    if (failedNode == null || failedNode.Result == ScheduledTaskResult.Unknown)
+                    // A failure is recorded only when the run left no node or left one with a
+                    // NotRunYet result. Any other recorded result is kept as it is.
+                    if (failedNode == null || failedNode.Result == ScheduledTaskResult.NotRunYet)
                     {
                         if (string.IsNullOrWhiteSpace(failedNode?.ErrorMessage))
                         {

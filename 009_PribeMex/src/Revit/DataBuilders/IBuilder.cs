@@ -8,6 +8,6 @@ namespace PribeMex.Revit.DataBuilders
         /// <summary>
         /// The data drop id labels each data set built from a linked model.
         /// </summary>
-        BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId);
+        Lib.Dto.BuiltDataSet BuildDataSet(RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId);
     }
 }
