@@ -10,6 +10,7 @@ using PribeMex.Common.Helpers;
 using PribeMex.Common.Models;
 using PribeMex.Common.RestClient;
 using PribeMex.Lib.Dto;
+using PribeMex.Revit.Commands;
 using PribeMex.Revit.Project;
 using PribeMex.Revit.SharedProject.Commands;
 using PribeMex.Revit.UI.ViewModel;
@@ -19,7 +20,7 @@ using Xunit;
 namespace PribeMex.Tests
 {
     /// <summary>
-    /// Configure, the scheduled run and the project loading, on models built here and the hosted
+    /// Configure, the scheduled run, the project loading with Analytics, Info and Logout, on models built here and the hosted
     /// stand-in server (workspace 1, projects 10 "Tower" and 11). Files get names of their own, as
     /// the server is shared; tasks put into Scheduler.db are deleted again.
     /// </summary>
@@ -122,6 +123,21 @@ namespace PribeMex.Tests
             Assert.Equal(new[] { Name(registered) + " True", Name(unregistered) + " False", Name(host) + " True" },
                 result.SourceFiles.Select(x => x.Name + " " + x.Registered));
             Assert.False(new ProjectLoader(unregistered, open).Init(true, true, false, false).RunResult);
+
+            var analytics = new AnalyticsViewModel(result);
+            Assert.Equal(new[] { Name(registered) + " True", Name(unregistered) + " False", Name(host) + " True" },
+                analytics.SourceFileListView.Select(x => x.Name + " " + x.Registered));
+        }
+
+        [Fact]
+        public void InfoShowsTheSignedInUserAndLogoutSignsOut()
+        {
+            var data = new ExternalCommandData { Application = new UIApplication(_app) };
+            string message = null;
+
+            Assert.Contains("User: " + _fixture.Server.Store.User.Username, Output(() => new InformationCommand().Execute(data, ref message, null)));
+            Assert.Equal(Result.Succeeded, new LoginLogoutCommand().Execute(data, ref message, null));
+            Assert.False(new LoginHelper(IntPtr.Zero).IsLoggedIn());
         }
 
         /// <summary>
@@ -138,14 +154,19 @@ namespace PribeMex.Tests
             return new ScheduleManager().GetTask(task.Id);
         }
 
-        private static string Save(ConfiguratorViewModel viewModel)
+        private static string Save(ConfiguratorViewModel viewModel) => Output(() => viewModel.MakeItSoCommand.Execute(null));
+
+        /// <summary>
+        /// What the action writes to the console, where the stand-in's TaskDialog shows its text.
+        /// </summary>
+        private static string Output(Action action)
         {
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try
             {
-                viewModel.MakeItSoCommand.Execute(null);
+                action();
             }
             finally
             {
