@@ -11,11 +11,8 @@ namespace Ookii.Dialogs.Wpf
 
     public class TaskDialogButton
     {
-        public ButtonType ButtonType { get; }
-
         public TaskDialogButton(ButtonType type)
         {
-            ButtonType = type;
         }
     }
 

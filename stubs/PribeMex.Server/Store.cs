@@ -45,8 +45,6 @@ public class DataDrop
 public class Crawl
 {
     public string Key { get; set; }
-    public int DatabaseId { get; set; }
-    public int ProjectId { get; set; }
     public int FileId { get; set; }
     public Dictionary<string, List<JObject>> Items { get; } = new(StringComparer.OrdinalIgnoreCase);
     public RvtExtractLogModel Log { get; set; }

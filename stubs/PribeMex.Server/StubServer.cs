@@ -198,22 +198,20 @@ public class StubServer
 
     /// <summary>
     /// Keeps the items under their crawl and endpoint type; an item carrying a data drop is the
-    /// extract log of the crawl its key names, which ties the crawl to its data drop.
+    /// crawl's extract log, which ties the crawl to its data drop.
     /// </summary>
     private object Upload(Call c)
     {
         var file = File(c["db"], c["project"], c["file"]);
+        var crawl = Store.Crawl(c.Text("crawl"));
+        if (crawl == null)
+            Store.Crawls.Add(crawl = new Crawl { Key = c.Text("crawl"), FileId = file.Id });
+        if (!crawl.Items.TryGetValue(c.Text("endpoint"), out var items))
+            crawl.Items[c.Text("endpoint")] = items = new List<JObject>();
         foreach (var item in c.Read<List<JObject>>())
         {
-            var isLog = item["DataDropId"] != null;
-            var key = isLog ? (string)item["RvtCrawlKey"] : c.Text("crawl");
-            var crawl = Store.Crawl(key);
-            if (crawl == null)
-                Store.Crawls.Add(crawl = new Crawl { Key = key, DatabaseId = file.DatabaseId, ProjectId = file.ProjectId, FileId = file.Id });
-            if (!crawl.Items.TryGetValue(c.Text("endpoint"), out var items))
-                crawl.Items[c.Text("endpoint")] = items = new List<JObject>();
             items.Add(item);
-            if (isLog)
+            if (item["DataDropId"] != null)
                 crawl.Log = item.ToObject<RvtExtractLogModel>();
         }
         return true;

@@ -17,19 +17,11 @@ namespace Autodesk.Revit.ApplicationServices
 		/// <summary>The models this session can open: on disk by PathName, in the cloud by CloudModelPath.</summary>
 		public List<Document> Files { get; } = new List<Document>();
 
-		public Document OpenDocumentFile(string modelPathName) =>
-			Open(Files.FirstOrDefault(d => !d.IsModelInCloud && string.Equals(d.PathName, modelPathName, StringComparison.OrdinalIgnoreCase)), modelPathName);
-
-		public Document OpenDocumentFile(ModelPath modelPath, OpenOptions openOptions)
+		internal Document Open(ModelPath path)
 		{
-			if (!modelPath.CloudPath) return OpenDocumentFile(modelPath.UserVisiblePath);
-			return Open(Files.FirstOrDefault(d => d.IsModelInCloud && d.CloudModelPath != null && d.CloudModelPath.GetProjectGUID() == modelPath.GetProjectGUID()
-				&& d.CloudModelPath.GetModelGUID() == modelPath.GetModelGUID()), modelPath.UserVisiblePath);
-		}
-
-		Document Open(Document doc, string path)
-		{
-			if (doc == null) throw new FileNotFoundException("No such model.", path);
+			var doc = Files.FirstOrDefault(d => path is FilePath ? !d.IsModelInCloud && string.Equals(d.PathName, path.UserVisiblePath, StringComparison.OrdinalIgnoreCase)
+				: d.CloudModelPath?.ProjectGuid == path.ProjectGuid && d.CloudModelPath.ModelGuid == path.ModelGuid)
+				?? throw new FileNotFoundException("No such model.", path.UserVisiblePath);
 			doc.Application = this;
 			Documents.Insert(doc);
 			return doc;
@@ -54,34 +46,23 @@ namespace Autodesk.Revit.DB.Events
 namespace Autodesk.Revit.Attributes
 {
 	public enum RegenerationOption { Manual }
-	public enum TransactionMode { Manual, ReadOnly }
+	public enum TransactionMode { Manual }
 
-	[AttributeUsage(AttributeTargets.Class)]
-	public class RegenerationAttribute : Attribute
-	{
-		public RegenerationAttribute(RegenerationOption option) { Option = option; }
-		public RegenerationOption Option { get; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public class TransactionAttribute : Attribute
-	{
-		public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-		public TransactionMode Mode { get; }
-	}
+	public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { } }
+	public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { } }
 }
 
 namespace Autodesk.Revit.Exceptions
 {
 	public class InvalidOperationException : Exception { public InvalidOperationException(string message) : base(message) { } }
-	public class CentralModelException : Exception { public CentralModelException(string message) : base(message) { } }
+	public class CentralModelException : Exception { }
 }
 
 namespace Autodesk.Windows
 {
 	public static class ComponentManager
 	{
-		/// <summary>The host's main window handle.</summary>
-		public static IntPtr ApplicationWindow { get; set; }
+		/// <summary>The host's main window handle: none here.</summary>
+		public static IntPtr ApplicationWindow { get; }
 	}
 }

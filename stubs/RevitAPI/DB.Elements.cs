@@ -7,7 +7,6 @@ using System.Text;
 
 namespace Autodesk.Revit.DB
 {
-	public class ProjectInfo : Element { }
 	public class ElementType : Element { public string FamilyName { get; set; } }
 	public class Family : Element
 	{
@@ -57,14 +56,13 @@ namespace Autodesk.Revit.DB
 		public Curve Curve { get; set; }
 	}
 
-	public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, DraftingView, Legend, Section, Detail, AreaPlan }
+	public enum ViewType { FloorPlan, DrawingSheet }
 
 	public class View : Element
 	{
 		public ViewType ViewType { get; set; }
 		public bool IsTemplate { get; set; }
 		public BoundingBoxXYZ CropBox { get; set; }
-		public bool CropBoxActive { get; set; }
 		public Level GenLevel { get; set; }
 	}
 
@@ -91,24 +89,19 @@ namespace Autodesk.Revit.DB
 		/// <summary>The linked model; null while the link is unloaded.</summary>
 		public Document LinkDocument { get; set; }
 		/// <summary>Places the linked model in the host's coordinates.</summary>
-		public Transform Transform { get; set; } = Transform.Identity;
+		public Transform Transform { get; set; } = new Transform();
 		public Document GetLinkDocument() => LinkDocument;
 		public Transform GetTransform() => Transform;
-		public Transform GetTotalTransform() => Transform;
 	}
 
 	public class RevitLinkType : ElementType { public bool IsNestedLink { get; set; } }
 
 	// Units: values are kept in internal units (feet, square and cubic feet, radians, kilograms per cubic foot).
 
-	public class ForgeTypeId : IEquatable<ForgeTypeId>
+	public class ForgeTypeId
 	{
-		public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
+		internal ForgeTypeId(string typeId) { TypeId = typeId; }
 		public string TypeId { get; }
-		public bool Equals(ForgeTypeId other) => other is object && other.TypeId == TypeId;
-		public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
-		public override int GetHashCode() => TypeId.GetHashCode();
-		public override string ToString() => TypeId;
 	}
 
 	public static class SpecTypeId
@@ -146,7 +139,7 @@ namespace Autodesk.Revit.DB
 		};
 
 		public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) =>
-			PerInternal.TryGetValue(unitTypeId, out var f) ? value * f : throw new ArgumentException("Unknown unit " + unitTypeId);
+			PerInternal.TryGetValue(unitTypeId, out var f) ? value * f : throw new ArgumentException("Unknown unit " + unitTypeId.TypeId);
 
 		public static ISet<ForgeTypeId> GetAllMeasurableSpecs() => new HashSet<ForgeTypeId>
 			{ SpecTypeId.Length, SpecTypeId.Area, SpecTypeId.Volume, SpecTypeId.Angle, SpecTypeId.Slope, SpecTypeId.Currency, SpecTypeId.MassDensity };
@@ -168,16 +161,13 @@ namespace Autodesk.Revit.DB
 
 	// Model paths and references to outside files.
 
+	/// <summary>A model in the cloud; a FilePath for one on disk.</summary>
 	public class ModelPath
 	{
-		public string UserVisiblePath { get; protected set; }
-		public bool CloudPath { get; private set; }
-		public string Region { get; private set; }
-		Guid _project, _model;
-		public Guid GetProjectGUID() => _project;
-		public Guid GetModelGUID() => _model;
-		internal static ModelPath Cloud(string region, Guid project, Guid model) =>
-			new ModelPath { CloudPath = true, Region = region, _project = project, _model = model, UserVisiblePath = $"cloud://{region}/{project}/{model}" };
+		internal string UserVisiblePath;
+		internal Guid ProjectGuid, ModelGuid;
+		public Guid GetProjectGUID() => ProjectGuid;
+		public Guid GetModelGUID() => ModelGuid;
 	}
 
 	public class FilePath : ModelPath { public FilePath(string path) { UserVisiblePath = path; } }
@@ -188,23 +178,24 @@ namespace Autodesk.Revit.DB
 	{
 		public const string CloudRegionUS = "US";
 		public const string CloudRegionEMEA = "EMEA";
-		public static ModelPath ConvertCloudGUIDsToCloudPath(string region, Guid projectGuid, Guid modelGuid) => ModelPath.Cloud(region, projectGuid, modelGuid);
+		public static ModelPath ConvertCloudGUIDsToCloudPath(string region, Guid projectGuid, Guid modelGuid) =>
+			new ModelPath { ProjectGuid = projectGuid, ModelGuid = modelGuid, UserVisiblePath = $"cloud://{region}/{projectGuid}/{modelGuid}" };
 		public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path?.UserVisiblePath;
 	}
 
 	public enum PathType { Relative, Absolute, Server }
-	public enum ExternalFileReferenceType { CADLink, DWFMarkup, RevitLink, KeynoteTable, AssemblyCodeTable }
+	public enum ExternalFileReferenceType { CADLink, DWFMarkup, RevitLink }
 
 	public class ExternalFileReference
 	{
+		readonly ModelPath _path;
 		public ExternalFileReference(ModelPath path, ExternalFileReferenceType type, PathType pathType = PathType.Absolute)
 		{
-			Path = path; ExternalFileReferenceType = type; PathType = pathType;
+			_path = path; ExternalFileReferenceType = type; PathType = pathType;
 		}
-		public ModelPath Path { get; }
 		public ExternalFileReferenceType ExternalFileReferenceType { get; }
 		public PathType PathType { get; }
-		public ModelPath GetPath() => Path;
+		public ModelPath GetPath() => _path;
 	}
 
 	public static class ExternalFileUtils
@@ -214,17 +205,13 @@ namespace Autodesk.Revit.DB
 		public static ExternalFileReference GetExternalFileReference(Document doc, ElementId id) => doc.GetElement(id)?.ExternalFileReference;
 	}
 
-	public class ExternalResourceType
-	{
-		public ExternalResourceType(string name) { Name = name; }
-		public string Name { get; }
-	}
+	public class ExternalResourceType { }
 
 	public static class ExternalResourceTypes
 	{
 		public static class BuiltInExternalResourceTypes
 		{
-			public static ExternalResourceType RevitLink { get; } = new ExternalResourceType("RevitLink");
+			public static ExternalResourceType RevitLink { get; } = new ExternalResourceType();
 		}
 	}
 
@@ -272,6 +259,7 @@ namespace Autodesk.Revit.DB.Architecture
 	public class Room : SpatialElement
 	{
 		public Room() { Category = new Category(BuiltInCategory.OST_Rooms, "Rooms"); }
+		public BoundingBoxXYZ BoundingBox { get; set; }
 		/// <summary>Inside the room's bounding box (faces included).</summary>
 		public bool IsPointInRoom(XYZ point)
 		{

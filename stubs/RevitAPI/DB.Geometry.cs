@@ -11,28 +11,24 @@ namespace Autodesk.Revit.DB
 		public double X { get; }
 		public double Y { get; }
 		public double Z { get; }
-		public static XYZ Zero => new XYZ();
 		public static XYZ BasisX => new XYZ(1, 0, 0);
 		public static XYZ BasisY => new XYZ(0, 1, 0);
 		public static XYZ BasisZ => new XYZ(0, 0, 1);
-		public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
-		public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-		public double DistanceTo(XYZ o) => Math.Sqrt((this - o).DotProduct(this - o));
+		internal double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
+		internal XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
+		internal double DistanceTo(XYZ o) => Math.Sqrt((this - o).DotProduct(this - o));
 		public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 		public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 		public static XYZ operator *(XYZ a, double s) => new XYZ(a.X * s, a.Y * s, a.Z * s);
-		public static XYZ operator *(double s, XYZ a) => a * s;
-		public override string ToString() => $"({X}, {Y}, {Z})";
 	}
 
 	/// <summary>An affine transform: point' = Origin + BasisX*x + BasisY*y + BasisZ*z.</summary>
 	public class Transform
 	{
-		public XYZ Origin { get; set; } = XYZ.Zero;
+		public XYZ Origin { get; set; } = new XYZ();
 		public XYZ BasisX { get; set; } = XYZ.BasisX;
 		public XYZ BasisY { get; set; } = XYZ.BasisY;
 		public XYZ BasisZ { get; set; } = XYZ.BasisZ;
-		public static Transform Identity => new Transform();
 		public XYZ OfPoint(XYZ p) => Origin + BasisX * p.X + BasisY * p.Y + BasisZ * p.Z;
 		public Transform ScaleBasisAndOrigin(double scale) =>
 			new Transform { Origin = Origin * scale, BasisX = BasisX * scale, BasisY = BasisY * scale, BasisZ = BasisZ * scale };
@@ -56,37 +52,24 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public enum SetComparisonResult { Disjoint, Overlap, Subset, Superset, Equal, LeftEmpty, RightEmpty, BothEmpty }
+	public enum SetComparisonResult { Disjoint, Overlap }
 
 	public class IntersectionResult
 	{
-		public XYZ XYZPoint { get; set; }
+		public XYZ XYZPoint { get; internal set; }
 	}
 
-	public class IntersectionResultArray
-	{
-		readonly List<IntersectionResult> _items = new List<IntersectionResult>();
-		public void Append(IntersectionResult r) => _items.Add(r);
-		public IntersectionResult this[int index] => _items[index];
-		public int Size => _items.Count;
-		public bool IsEmpty => _items.Count == 0;
-	}
+	public class IntersectionResultArray : List<IntersectionResult> { }
 
 	public abstract class Curve
 	{
-		XYZ _p0, _p1;
+		readonly XYZ _p0, _p1;
 		protected Curve(XYZ end0, XYZ end1) { _p0 = end0; _p1 = end1; }
 		public XYZ GetEndPoint(int index) => index == 0 ? _p0 : index == 1 ? _p1 : throw new ArgumentOutOfRangeException(nameof(index));
 
-		public Curve CreateTransformed(Transform transform)
-		{
-			var c = (Curve)MemberwiseClone();
-			c._p0 = transform.OfPoint(_p0);
-			c._p1 = transform.OfPoint(_p1);
-			c.TransformRest(transform);
-			return c;
-		}
-		protected virtual void TransformRest(Transform transform) { }
+		/// <summary>Straight lines only, as Intersect.</summary>
+		public Curve CreateTransformed(Transform transform) => this is Line
+			? Line.CreateBound(transform.OfPoint(_p0), transform.OfPoint(_p1)) : throw new NotSupportedException("Only straight lines are transformed.");
 
 		/// <summary>Straight lines only: Overlap with the one crossing point when the two bound lines meet, else Disjoint
 		/// (parallel lines included).</summary>
@@ -103,7 +86,7 @@ namespace Autodesk.Revit.DB
 			if (t < -eps || t > 1 + eps || u < -eps || u > 1 + eps) return SetComparisonResult.Disjoint;
 			var pt = p + r * t;
 			if (pt.DistanceTo(q + s * u) > 1e-6) return SetComparisonResult.Disjoint;
-			resultArray.Append(new IntersectionResult { XYZPoint = pt });
+			resultArray.Add(new IntersectionResult { XYZPoint = pt });
 			return SetComparisonResult.Overlap;
 		}
 	}
@@ -117,32 +100,30 @@ namespace Autodesk.Revit.DB
 	public class Arc : Curve
 	{
 		public Arc(XYZ end0, XYZ end1, XYZ center) : base(end0, end1) { Center = center; }
-		public XYZ Center { get; private set; }
-		protected override void TransformRest(Transform transform) => Center = transform.OfPoint(Center);
+		public XYZ Center { get; }
 	}
 
 	public class Ellipse : Curve
 	{
 		public Ellipse(XYZ end0, XYZ end1, XYZ center) : base(end0, end1) { Center = center; }
-		public XYZ Center { get; private set; }
-		protected override void TransformRest(Transform transform) => Center = transform.OfPoint(Center);
+		public XYZ Center { get; }
 	}
 
 	public class BoundingBoxXYZ
 	{
-		public XYZ Min { get; set; } = XYZ.Zero;
-		public XYZ Max { get; set; } = XYZ.Zero;
+		public XYZ Min { get; set; } = new XYZ();
+		public XYZ Max { get; set; } = new XYZ();
 	}
 
 	public abstract class Location { }
 	public class LocationPoint : Location
 	{
 		public LocationPoint(XYZ point) { Point = point; }
-		public XYZ Point { get; set; }
+		public XYZ Point { get; }
 	}
 	public class LocationCurve : Location
 	{
 		public LocationCurve(Curve curve) { Curve = curve; }
-		public Curve Curve { get; set; }
+		public Curve Curve { get; }
 	}
 }

@@ -31,6 +31,7 @@ namespace PribeMex.Tests
         private readonly IItemsAsync _items;
         private readonly Application _app = new Application { Username = "jo", VersionNumber = "2024" };
         private readonly List<Guid> _taskIds = new List<Guid>();
+        private readonly List<string> _paths = new List<string>();
 
         public AddinTests(ServerFixture fixture)
         {
@@ -40,6 +41,7 @@ namespace PribeMex.Tests
 
         public void Dispose()
         {
+            _paths.ForEach(File.Delete);
             using (var db = new LiteDatabase(new ConnectionString { Filename = ScheduleManager.DbPath, Connection = ConnectionType.Shared }))
             {
                 _taskIds.ForEach(id => db.GetCollection<ScheduledTaskModel>("tasks").Delete(id));
@@ -193,6 +195,7 @@ namespace PribeMex.Tests
         private Document Model()
         {
             var path = Path.Combine(Path.GetTempPath(), $"addin-{Guid.NewGuid():N}.rvt");
+            _paths.Add(path);
             File.WriteAllText(path, "model");
             lock (BasicFileInfo.Files) BasicFileInfo.Files[path] = new BasicFileInfo { Format = "2024" };
             var doc = new Document { Title = Path.GetFileNameWithoutExtension(path), PathName = path, Application = _app };

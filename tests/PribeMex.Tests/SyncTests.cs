@@ -21,9 +21,10 @@ using Xunit;
 namespace PribeMex.Tests
 {
     [Collection("Server")]
-    public class SyncTests
+    public class SyncTests : IDisposable
     {
         private readonly ServerFixture _fixture;
+        private readonly List<string> _paths = new List<string>();
         private readonly SourceFileModel _file = new SourceFileModel { Id = 1 };
         private readonly ProgressStateModel _state = new ProgressStateModel(new Progress());
 
@@ -31,6 +32,8 @@ namespace PribeMex.Tests
         {
             _fixture = fixture;
         }
+
+        public void Dispose() => _paths.ForEach(File.Delete);
 
         [Fact]
         public void SyncUploadsHostAndLinkIntoTheirDataDropsThenPlacesElementsInRooms()
@@ -120,19 +123,21 @@ namespace PribeMex.Tests
         }
 
         [Fact]
-        public void ParametersComeOnceAndAnnotationCategoriesAreSkipped()
+        public void ParametersComeOnceInMetricUnitsAndAnnotationCategoriesAreSkipped()
         {
             var doc = Categorised(new Document());
             var type = doc.AddElement(new ElementType { Parameters = { new Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK, "Type Mark", "T1") } });
             var mark = Mark();
-            var first = doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id, Parameters = { mark, mark } });
+            var width = new Parameter("Width", 2.0) { Id = new ElementId(7) };
+            width.Definition.DataType = SpecTypeId.Length;
+            var first = doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id, Parameters = { mark, mark, width } });
             doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id });
             doc.AddElement(new Element { Category = new Category(BuiltInCategory.OST_TextNotes, "Text Notes"), Parameters = { new Parameter("Text", "Hi") } });
 
             var rows = new ElementParameterBuilder(doc, _state, CancellationToken.None, true, new List<string> { "Text Notes" })
                 .BuildDataSet(null, _file, 1).Models.Cast<ElementParameterModel>();
 
-            Assert.Equal(new[] { first.UniqueId + " False Mark=M1", first.UniqueId + " True Type Mark=T1" },
+            Assert.Equal(new[] { first.UniqueId + " False Mark=M1", first.UniqueId + " False Width=609.6", first.UniqueId + " True Type Mark=T1" },
                 rows.Select(x => $"{x.RvtGuid} {x.InstanceOrType} {x.ParameterName}={x.ParameterValue}").OrderBy(x => x));
         }
 
@@ -189,9 +194,10 @@ namespace PribeMex.Tests
             return (host, files, new SyncProcess(progress, host, links, items, files, false, false));
         }
 
-        private static Document Model(string kind, Application app)
+        private Document Model(string kind, Application app)
         {
             var path = Path.Combine(Path.GetTempPath(), $"{kind}-{Guid.NewGuid():N}.rvt");
+            _paths.Add(path);
             File.WriteAllText(path, kind);
             lock (BasicFileInfo.Files) BasicFileInfo.Files[path] = new BasicFileInfo { Format = "2024" };
             return Categorised(new Document { Title = Path.GetFileNameWithoutExtension(path), PathName = path, Application = app });

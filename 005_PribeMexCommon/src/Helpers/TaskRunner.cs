@@ -11,7 +11,7 @@ namespace PribeMex.Common.Helpers
     /// </summary>
     public class TaskRunner
     {
-        public const string IfcProgram = "PribeMex.IFC.exe";
+        private const string IfcProgram = "PribeMex.IFC.exe";
 
         /// <summary>
         /// Starts the program and waits for it; throws when it cannot start or exits with a
