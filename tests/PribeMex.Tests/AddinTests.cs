@@ -42,6 +42,8 @@ namespace PribeMex.Tests
         public void Dispose()
         {
             _paths.ForEach(File.Delete);
+            // No Scheduler.db yet: this test saved nothing.
+            if (!File.Exists(ScheduleManager.DbPath)) return;
             using (var db = new LiteDatabase(new ConnectionString { Filename = ScheduleManager.DbPath, Connection = ConnectionType.Shared }))
             {
                 _taskIds.ForEach(id => db.GetCollection<ScheduledTaskModel>("tasks").Delete(id));

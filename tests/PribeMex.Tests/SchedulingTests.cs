@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using LiteDB;
@@ -25,6 +26,8 @@ namespace PribeMex.Tests
 
         public void Dispose()
         {
+            // No Scheduler.db yet: this test saved nothing.
+            if (!File.Exists(ScheduleManager.DbPath)) return;
             using (var db = new LiteDatabase(new ConnectionString { Filename = ScheduleManager.DbPath, Connection = ConnectionType.Shared }))
             {
                 _ids.ForEach(id => db.GetCollection<ScheduledTaskModel>("tasks").Delete(id));
