@@ -125,7 +125,7 @@ public class StubServer
 
     /// <summary>
     /// Saves each file under the route's workspace and project: a known id, or else a known name in
-    /// that project, is replaced; anything else is added with a new id.
+    /// that project, is replaced, keeping its last sync; anything else is added with a new id.
     /// </summary>
     private object SaveSourceFiles(Call c)
     {
@@ -137,6 +137,7 @@ public class StubServer
             file.Id = old?.Id ?? Store.SourceFiles.Select(x => x.Id).DefaultIfEmpty().Max() + 1;
             file.DatabaseId = project.WorkspaceId;
             file.ProjectId = project.Id;
+            file.DateLastSynced ??= old?.DateLastSynced; // set by syncs, not by clients
             if (old != null)
                 Store.SourceFiles.Remove(old);
             Store.SourceFiles.Add(file);
@@ -198,11 +199,14 @@ public class StubServer
 
     /// <summary>
     /// Keeps the items under their crawl and endpoint type; an item carrying a data drop is the
-    /// crawl's extract log, which ties the crawl to its data drop.
+    /// crawl's extract log, which ties the crawl to its data drop. The file's upload-complete
+    /// marker sets its DateLastSynced to the time it arrived.
     /// </summary>
     private object Upload(Call c)
     {
         var file = File(c["db"], c["project"], c["file"]);
+        if (Same(c.Text("endpoint"), "uploadComplete"))
+            file.DateLastSynced = DateTimeOffset.UtcNow;
         var crawl = Store.Crawl(c.Text("crawl"));
         if (crawl == null)
             Store.Crawls.Add(crawl = new Crawl { Key = c.Text("crawl"), FileId = file.Id });

@@ -17,13 +17,22 @@ namespace Autodesk.Revit.ApplicationServices
 		/// <summary>The models this session can open: on disk by PathName, in the cloud by CloudModelPath.</summary>
 		public List<Document> Files { get; } = new List<Document>();
 
+		/// <summary>
+		/// Opens a model with its loaded links. A local file on disk that Files does not hold opens
+		/// as a plain empty model with its path and title, as its contents cannot be read here.
+		/// </summary>
 		internal Document Open(ModelPath path)
 		{
 			var doc = Files.FirstOrDefault(d => path is FilePath ? !d.IsModelInCloud && string.Equals(d.PathName, path.UserVisiblePath, StringComparison.OrdinalIgnoreCase)
-				: d.CloudModelPath?.ProjectGuid == path.ProjectGuid && d.CloudModelPath.ModelGuid == path.ModelGuid)
-				?? throw new FileNotFoundException("No such model.", path.UserVisiblePath);
-			doc.Application = this;
-			Documents.Insert(doc);
+				: d.CloudModelPath?.ProjectGuid == path.ProjectGuid && d.CloudModelPath.ModelGuid == path.ModelGuid);
+			if (doc == null && path is FilePath && File.Exists(path.UserVisiblePath))
+				Files.Add(doc = new Document { PathName = path.UserVisiblePath, Title = Path.GetFileNameWithoutExtension(path.UserVisiblePath) });
+			if (doc == null) throw new FileNotFoundException("No such model.", path.UserVisiblePath);
+			foreach (var opened in new[] { doc }.Concat(doc.Elements.OfType<RevitLinkInstance>().Select(x => x.LinkDocument).Where(x => x != null)))
+			{
+				opened.Application = this;
+				Documents.Insert(opened);
+			}
 			return doc;
 		}
 	}

@@ -85,10 +85,11 @@ namespace PribeMex.Tests
         }
 
         [Fact]
-        public void ScheduledRunRecordsSuccessAndFailureInTheTasksHistory()
+        public void ScheduledRunSyncsTheModelAndItsLinkAndRecordsSuccessAndFailureInTheTasksHistory()
         {
-            var host = Model();
-            var settings = Configured(host);
+            var (host, link) = (Model(), Model());
+            host.AddElement(new RevitLinkInstance { LinkDocument = link, TypeId = host.AddElement(new RevitLinkType { Name = Name(link) }).Id });
+            var settings = Configured(host, link);
             var (done, failed) = (Run(host), Run(Model()));
 
             var success = done.History.Single();
@@ -99,10 +100,12 @@ namespace PribeMex.Tests
             Assert.Equal(ScheduledTaskResult.Failure, failure.Result);
             Assert.Contains("not configured", failure.ErrorMessage);
             Assert.NotNull(failure.ExportFinished);
+            var linkFile = _items.GetSourceFileByIdAndName(1, 10, Name(link)).Id;
             lock (_fixture.Server.Store)
             {
-                var uploaded = _fixture.Server.Store.Crawls.Where(x => x.FileId == settings.SourceFileId && x.Log != null).SelectMany(x => x.Items.Keys);
-                Assert.Contains("uploadComplete", uploaded);
+                IEnumerable<string> Uploaded(int file) => _fixture.Server.Store.Crawls.Where(x => x.FileId == file && x.Log != null).SelectMany(x => x.Items.Keys);
+                Assert.Contains("uploadComplete", Uploaded(settings.SourceFileId));
+                Assert.Contains("uploadComplete", Uploaded(linkFile));
             }
         }
 
@@ -145,15 +148,17 @@ namespace PribeMex.Tests
         }
 
         /// <summary>
-        /// Runs a new task for the model as the scheduled Revit does, and reads the task back.
+        /// Runs a new task for the model as the scheduled Revit does, opening it with its links,
+        /// and reads the task back.
         /// </summary>
         private ScheduledTaskModel Run(Document model)
         {
-            var task = new ScheduledTaskModel { SourceFileName = Name(model), IsNewSchedule = true };
+            var task = new ScheduledTaskModel { SourceFileName = Name(model), FilePath = model.PathName, IsNewSchedule = true };
             _taskIds.Add(task.Id);
-            _app.Documents.Insert(model);
+            _app.Files.Add(model);
+            var opened = new UIApplication(_app).OpenAndActivateDocument(task.FilePath);
 
-            new ScheduledTaskProcessor(model, new UIApplication(_app), new Progress()).Run(task, true, false);
+            new ScheduledTaskProcessor(opened.Document, opened.Application, new Progress()).Run(task, true, false);
 
             return new ScheduleManager().GetTask(task.Id);
         }

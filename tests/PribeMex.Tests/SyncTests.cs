@@ -36,17 +36,20 @@ namespace PribeMex.Tests
         public void Dispose() => _paths.ForEach(File.Delete);
 
         [Fact]
-        public void SyncUploadsHostAndLinkIntoTheirDataDropsThenPlacesElementsInRooms()
+        public void SyncUploadsHostAndLinkIntoTheirDataDropsThenPlacesElementsInRoomsAndNextSendsUnchangedFilesOnlyTheirMarker()
         {
             var (host, files, sync) = Configured(new Progress());
-            var user = "sync-" + Guid.NewGuid();
+            var (user, again) = ("sync-" + Guid.NewGuid(), "again-" + Guid.NewGuid());
 
-            sync.ProcessDocument(user, true);
+            sync(false).ProcessDocument(user, true);
+            // Nothing changed on disk since: "changed files only" skips both files.
+            sync(true).ProcessDocument(again, false);
 
             var store = _fixture.Server.Store;
             lock (store)
             {
-                var drops = store.DataDrops.Where(x => x.UserName == user && !x.Cancelled).ToList();
+                List<DataDrop> Drops(string name) => store.DataDrops.Where(x => x.UserName == name && !x.Cancelled).ToList();
+                var drops = Drops(user);
                 Assert.Equal(3, drops.Count);
                 // What a file sent into a drop, by endpoint.
                 Dictionary<string, List<JObject>> Sent(int file, DataDrop drop) => store.Crawls.Where(x => x.FileId == file && x.Log?.DataDropId == drop.Id)
@@ -59,6 +62,9 @@ namespace PribeMex.Tests
                 Assert.Equal(files[1].Id, (int)hostSets["monitoredElements"].Single()["MonitoredFileId"]);
                 var placed = Sent(files[0].Id, drops[2])["spatialLocations"].Single();
                 Assert.Equal($"{host.Elements.OfType<FamilyInstance>().Single().Id} 101", $"{placed["RvtElementId"]} {placed["RoomNumber"]}");
+                var skipped = Drops(again);
+                Assert.Equal(new[] { "rvtExtractLogs", "uploadComplete" }, Sent(files[0].Id, skipped[0]).Keys.OrderBy(x => x));
+                Assert.Equal(new[] { "rvtExtractLogs", "uploadComplete" }, Sent(files[1].Id, skipped[1]).Keys.OrderBy(x => x));
             }
         }
 
@@ -68,7 +74,7 @@ namespace PribeMex.Tests
             var (_, _, sync) = Configured(new Progress { CloseOn = "Grid Intersects" });
             var user = "cancel-" + Guid.NewGuid();
 
-            Assert.ThrowsAny<OperationCanceledException>(() => sync.ProcessDocument(user, true));
+            Assert.ThrowsAny<OperationCanceledException>(() => sync(false).ProcessDocument(user, true));
 
             lock (_fixture.Server.Store)
             {
@@ -167,9 +173,10 @@ namespace PribeMex.Tests
         /// <summary>
         /// A host with a door in room 101, a wall monitoring its link's wall, crossing grids, a view
         /// and a warning; the link, turned and moved, with a wall and a room. Both are registered,
-        /// the host room-defining and its settings kept in it.
+        /// the host room-defining and its settings kept in it. A sync, changed files only or not,
+        /// reads the files from the server as it is made, as the Sync button does.
         /// </summary>
-        private (Document, List<SourceFileModel>, SyncProcess) Configured(Progress progress)
+        private (Document, List<SourceFileModel>, Func<bool, SyncProcess>) Configured(Progress progress)
         {
             var items = _fixture.SignedIn();
             var app = new Application { Username = "jo", VersionNumber = "2024" };
@@ -188,10 +195,11 @@ namespace PribeMex.Tests
 
             var names = new[] { host, link }.Select(x => Path.GetFileName(x.PathName)).ToList();
             items.SaveSourceFiles(1, 10, names.Select(x => new SourceFileModel { Name = x, Discipline = "Other", IsRoomDefining = x == names[0] }).ToList());
-            var files = names.Select(x => items.GetSourceFileByIdAndName(1, 10, x)).ToList();
+            List<SourceFileModel> Files() => names.Select(x => items.GetSourceFileByIdAndName(1, 10, x)).ToList();
+            var files = Files();
             var links = new List<Document> { link };
             new ProjectFileManager(host, links, items).SaveFile(new ProjectFileModel { DatabaseId = 1, ProjectId = 10, SourceFileId = files[0].Id });
-            return (host, files, new SyncProcess(progress, host, links, items, files, false, false));
+            return (host, files, changedOnly => new SyncProcess(progress, host, links, items, Files(), false, changedOnly));
         }
 
         private Document Model(string kind, Application app)
