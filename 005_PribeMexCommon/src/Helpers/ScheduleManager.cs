@@ -37,13 +37,15 @@ namespace PribeMex.Common.Helpers
 
         /// <summary>
         /// The tasks scheduled on the given day whose time of day lies from before ago to after
-        /// ahead of now; those that already ran today only when includeRunToday.
+        /// ahead of now, within today: a window that would reach back before midnight starts at
+        /// midnight. Those that already ran today only when includeRunToday.
         /// </summary>
         public List<ScheduledTaskModel> GetAllTasksForNow(TimeSpan before, TimeSpan after, DayOfWeek day, bool includeRunToday)
         {
             var now = DateTime.Now;
+            var start = now.Subtract(before) < now.Date ? TimeSpan.Zero : now.Subtract(before).TimeOfDay;
             return GetAllTasks().Where(x => x.IsScheduledOnThisDay(day)
-                                            && x.IsTaskWithinCurrentTimeSpan(now.Subtract(before).TimeOfDay, now.Add(after).TimeOfDay)
+                                            && x.IsTaskWithinCurrentTimeSpan(start, now.Add(after).TimeOfDay)
                                             && (includeRunToday || !x.HasTaskRunToday())).ToList();
         }
 
@@ -65,10 +67,16 @@ namespace PribeMex.Common.Helpers
             return dialog.ShowDialog() == true && Copy(dialog.FileName, DbPath);
         }
 
+        /// <summary>
+        /// LiteDB keeps the latest writes in Scheduler-log.db until a checkpoint writes them into
+        /// Scheduler.db and deletes the log: done first, an exported copy holds every saved task,
+        /// and an imported file is not overlaid with the old log.
+        /// </summary>
         private static bool Copy(string from, string to)
         {
             try
             {
+                Open(db => { db.Checkpoint(); return true; });
                 File.Copy(from, to, true);
                 return true;
             }
@@ -81,10 +89,15 @@ namespace PribeMex.Common.Helpers
 
         private static T Use<T>(Func<ILiteCollection<ScheduledTaskModel>, T> action)
         {
+            return Open(db => action(db.GetCollection<ScheduledTaskModel>("tasks")));
+        }
+
+        private static T Open<T>(Func<LiteDatabase, T> action)
+        {
             Directory.CreateDirectory(Path.GetDirectoryName(DbPath));
             using (var db = new LiteDatabase(new ConnectionString { Filename = DbPath, Connection = ConnectionType.Shared }))
             {
-                return action(db.GetCollection<ScheduledTaskModel>("tasks"));
+                return action(db);
             }
         }
     }
