@@ -71,10 +71,10 @@ namespace PribeMex.Tests
         [Fact]
         public void ClosingTheProgressWindowCancelsTheDrops()
         {
-            var (_, _, sync) = Configured(new Progress { CloseOn = "Grid Intersects" });
+            var (_, _, sync) = Configured(new Progress { CloseOn = "Uploading" });
             var user = "cancel-" + Guid.NewGuid();
 
-            Assert.ThrowsAny<OperationCanceledException>(() => sync(false).ProcessDocument(user, true));
+            Assert.ThrowsAny<OperationCanceledException>(() => sync(false).ProcessDocument(user, false));
 
             lock (_fixture.Server.Store)
             {

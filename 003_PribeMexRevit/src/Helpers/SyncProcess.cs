@@ -249,6 +249,11 @@ namespace PribeMex.Revit.Helpers
                         UploadRemainingItems();
                     }
 
+                    if (_cancellationToken.IsCancellationRequested)
+                    {
+                        throw new TaskCanceledException();
+                    }
+
                     _dataUploaderService.Stop();
                 }
                 catch (Exception exception)
