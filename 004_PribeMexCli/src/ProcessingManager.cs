@@ -63,7 +63,11 @@ namespace PribeMex.Cli
                             // The failed run counts as today's run, as the programs' own records do.
                             resultTask.IsNewSchedule = false;
                             h.ExportFinished = DateTime.Now;
-                            resultTask.History.Add(h);
+                            // The run's own entry is already in the history.
+                            if (h != history)
+                            {
+                                resultTask.History.Add(h);
+                            }
                             _scheduleManager.AddOrUpdateTask(resultTask);
                         }
                         // Failures are printed and counted even when no history record was

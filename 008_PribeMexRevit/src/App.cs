@@ -115,8 +115,7 @@ namespace PribeMex.Revit
                     uiDoc = uiApp.OpenAndActivateDocument(task.FilePath);
                 }
 
-                // Captured before processing so CloseRevit can still identify this process's
-                // window if the run throws. It stays empty if opening fails.
+                // Captured before processing. It stays empty if opening fails.
                 title = uiDoc.Document.Title;
                 var processor = new ScheduledTaskProcessor(uiDoc.Document, uiDoc.Application);
                 processor.Run(task, true, false);
@@ -216,13 +215,13 @@ namespace PribeMex.Revit
 
                 System.Diagnostics.Process thisProcess = null;
 
-                // With several Revit processes, the one whose window title contains the document
-                // title is chosen. An empty title matches every window, so the last process wins.
+                // With several Revit processes, this one is chosen by its id; a window title could
+                // name another user's Revit, and an empty title names every one.
                 if (ps.Length > 1)
                 {
                     foreach(var process in ps)
                     {
-                        if (process.MainWindowTitle.Contains(documentTitle))
+                        if (process.Id == System.Diagnostics.Process.GetCurrentProcess().Id)
                         {
                             thisProcess = process;
                         }

@@ -121,6 +121,7 @@ namespace Autodesk.Revit.DB
 		public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("unit:squareMeters");
 		public static ForgeTypeId CubicMeters { get; } = new ForgeTypeId("unit:cubicMeters");
 		public static ForgeTypeId Degrees { get; } = new ForgeTypeId("unit:degrees");
+		public static ForgeTypeId SlopeDegrees { get; } = new ForgeTypeId("unit:slopeDegrees");
 		public static ForgeTypeId Currency { get; } = new ForgeTypeId("unit:currency");
 		public static ForgeTypeId KilogramsPerCubicMeter { get; } = new ForgeTypeId("unit:kilogramsPerCubicMeter");
 	}
@@ -138,8 +139,10 @@ namespace Autodesk.Revit.DB
 			[UnitTypeId.KilogramsPerCubicMeter] = 1 / (Foot * Foot * Foot),
 		};
 
+		// A slope is kept as rise over run; its angle is not a multiple of it.
 		public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) =>
-			PerInternal.TryGetValue(unitTypeId, out var f) ? value * f : throw new ArgumentException("Unknown unit " + unitTypeId.TypeId);
+			unitTypeId == UnitTypeId.SlopeDegrees ? Math.Atan(value) * 180 / Math.PI
+			: PerInternal.TryGetValue(unitTypeId, out var f) ? value * f : throw new ArgumentException("Unknown unit " + unitTypeId.TypeId);
 
 		public static ISet<ForgeTypeId> GetAllMeasurableSpecs() => new HashSet<ForgeTypeId>
 			{ SpecTypeId.Length, SpecTypeId.Area, SpecTypeId.Volume, SpecTypeId.Angle, SpecTypeId.Slope, SpecTypeId.Currency, SpecTypeId.MassDensity };

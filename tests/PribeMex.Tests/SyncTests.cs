@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
@@ -82,6 +83,11 @@ namespace PribeMex.Tests
                 Assert.NotEmpty(drops);
                 Assert.All(drops, x => Assert.True(x.Cancelled));
             }
+
+            // A builder stopped by the cancel passes it on, as its rows are not all there.
+            var doc = new Document();
+            doc.Warnings.Add(new FailureMessage(new FailureDefinitionId(Guid.NewGuid())));
+            Assert.Throws<TaskCanceledException>(() => new RevitWarningBuilder(doc, _state, new CancellationToken(true)).BuildDataSet(null, _file, 1));
         }
 
         [Fact]
@@ -136,14 +142,17 @@ namespace PribeMex.Tests
             var mark = Mark();
             var width = new Parameter("Width", 2.0) { Id = new ElementId(7) };
             width.Definition.DataType = SpecTypeId.Length;
-            var first = doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id, Parameters = { mark, mark, width } });
+            // A slope is kept as rise over run: 1 is 45 degrees.
+            var pitch = new Parameter("Pitch", 1.0) { Id = new ElementId(8) };
+            pitch.Definition.DataType = SpecTypeId.Slope;
+            var first = doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id, Parameters = { mark, mark, width, pitch } });
             doc.AddElement(new Wall { Category = Walls(), TypeId = type.Id });
             doc.AddElement(new Element { Category = new Category(BuiltInCategory.OST_TextNotes, "Text Notes"), Parameters = { new Parameter("Text", "Hi") } });
 
             var rows = new ElementParameterBuilder(doc, _state, CancellationToken.None, true, new List<string> { "Text Notes" })
                 .BuildDataSet(null, _file, 1).Models.Cast<ElementParameterModel>();
 
-            Assert.Equal(new[] { first.UniqueId + " False Mark=M1", first.UniqueId + " False Width=609.6", first.UniqueId + " True Type Mark=T1" },
+            Assert.Equal(new[] { first.UniqueId + " False Mark=M1", first.UniqueId + " False Pitch=45", first.UniqueId + " False Width=609.6", first.UniqueId + " True Type Mark=T1" },
                 rows.Select(x => $"{x.RvtGuid} {x.InstanceOrType} {x.ParameterName}={x.ParameterValue}").OrderBy(x => x));
         }
 

@@ -46,6 +46,7 @@ namespace Prisalix.UI.Managers
 		/// </summary>
 		void ShowProgWindow()
 		{
+			var signalled = false;
 			try
 			{
 				_progWindow = new ProgressReporter(_centerAndFocus, _parentWindowIntPtr, _iconSource);
@@ -53,6 +54,7 @@ namespace Prisalix.UI.Managers
 				_progWindow.Show();
 				// Signal the main thread to continue.
 				Dispatcher.CurrentDispatcher.BeginInvoke(new System.Func<bool>(_progressWindowWaitHandle.Set));
+				signalled = true;
 				// Blocks this thread pumping messages until the dispatcher is shut down by Close.
 				Dispatcher.Run();
 			}
@@ -63,6 +65,8 @@ namespace Prisalix.UI.Managers
 			catch (Exception)
 			{
 				System.Diagnostics.Trace.WriteLine("exception");
+				// A window that failed to open still lets the constructor return.
+				if (!signalled) _progressWindowWaitHandle.Set();
 			}
 		}
 
@@ -116,7 +120,7 @@ namespace Prisalix.UI.Managers
 				_progWindowThread.IsBackground = true;
 				_progWindowThread.Name = @"Progress Window";
 				_progWindowThread.Start();
-				// Returns only after the window is shown, so _progWindow is set for later calls.
+				// Returns once the window is shown, so _progWindow is set for later calls, or has failed.
 				_progressWindowWaitHandle.WaitOne();
 			}
 		}

@@ -42,8 +42,8 @@ namespace PribeMex.Revit.DataBuilders
 
         /// <summary>
         /// The site and base-point categories are collected separately and appended to the list. An
-        /// element that also matched the category filter appears twice, and Except below removes
-        /// those duplicates too.
+        /// element that also matched the category filter appears twice, as two objects, and is kept
+        /// once by its id below.
         /// </summary>
         private List<Element> GetElements()
         {
@@ -107,7 +107,7 @@ namespace PribeMex.Revit.DataBuilders
             var viewsAsElements = elements.Where(x => views.Contains(x.Id.IntegerValue)).ToList();
 
             //return elements minus the above two collections
-            return elements.Except(familyInstances).Except(viewsAsElements).ToList();
+            return elements.Except(familyInstances).Except(viewsAsElements).GroupBy(x => x.Id.IntegerValue).Select(x => x.First()).ToList();
         }
 
     }

@@ -144,7 +144,7 @@ namespace PribeMex.Revit.Helpers
                     valueString = GetConvertedUnits(parameter, rounding, UnitTypeId.Degrees);
 
                 else if (dataType.TypeId.Equals(SpecTypeId.Slope.TypeId))//Degrees    
-                    valueString = GetConvertedUnits(parameter, rounding, UnitTypeId.Degrees);
+                    valueString = GetConvertedUnits(parameter, rounding, UnitTypeId.SlopeDegrees);
 
                 else if (dataType.TypeId.Equals(SpecTypeId.Currency.TypeId))//Currency
                     valueString = GetConvertedUnits(parameter, rounding, UnitTypeId.Currency);

@@ -147,7 +147,7 @@ namespace PribeMex.Revit.Helpers
                 try
                 {
                     // This can be null when no enabled source file matches the id. The
-                    // changed-only check then reads DateLastSynced from it.
+                    // changed-only check then counts the file as never synced.
                     var baseSourceFile = _baseAliasId.HasValue
                         ? _sourceFiles.FirstOrDefault(x => x.Id == _baseAliasId.Value)
                         : _sourceFiles.FirstOrDefault(x => x.Id == projectInfo.SourceFileId);
@@ -304,17 +304,15 @@ namespace PribeMex.Revit.Helpers
                 //Using this technique because ProgressManager will throw an exception when incrementing and closing at the same time
                 if (_incrementCount > 0)
                 {
-                    var count = _incrementCount;
-                    // Reading and then resetting is not atomic. An increment raised between these
-                    // two lines is lost from the progress count.
-                    _incrementCount = 0;
+                    // Read and reset in one step, so an increment raised meanwhile is kept.
+                    var count = Interlocked.Exchange(ref _incrementCount, 0);
                     _progressManager.Increment(count);
                 }
                 Thread.Sleep(1000);
             }
         }
 
-        private void AddIncrement(int count) => _incrementCount += count;
+        private void AddIncrement(int count) => Interlocked.Add(ref _incrementCount, count);
 
         private List<RevitLinkInstance> GetLinkInstances(Document doc)
         {
@@ -388,7 +386,7 @@ namespace PribeMex.Revit.Helpers
                 return false;
             }
 
-            if (sourceFileModel.DateLastSynced == null)
+            if (sourceFileModel?.DateLastSynced == null)
             {
                 return false;
             }

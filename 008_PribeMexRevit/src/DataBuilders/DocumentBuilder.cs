@@ -67,7 +67,7 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 			HarvestType = "StartView",
 			ItemValue = startView?.Name ?? "NoStartViewFound",
 			ItemValueElementId = startView?.Id.IntegerValue.ToString() ?? "-1",
-			ItemGuid = startView?.UniqueId.IfEmpty("nullStartView"),
+			ItemGuid = (startView?.UniqueId).IfEmpty("nullStartView"),
 			ItemKind = "NoKind",
 			KindElementId = -1,
 			KindGuid = "-1"

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using PribeMex.Common.Helpers;
 using PribeMex.Lib.Dto;
 using PribeMex.Revit.SharedProject.Models;
 using Element = Autodesk.Revit.DB.Element;
@@ -33,8 +34,7 @@ namespace PribeMex.Revit.DataBuilders
 
             NotifyCollectionType("Revit Warnings");
             var models = new List<BaseModel>();
-            // Any exception, including cancellation, ends the loop silently and returns the rows
-            // gathered so far.
+            // Any exception, including cancellation, is logged and passed on.
             try
             {
                 foreach (var item in Doc.GetWarnings().ToList())
@@ -61,9 +61,10 @@ namespace PribeMex.Revit.DataBuilders
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                EventErrorLogger.LogError(ex);
+                throw;
             }
 
             return new Lib.Dto.BuiltDataSet(models, rvtExtractLogModel,

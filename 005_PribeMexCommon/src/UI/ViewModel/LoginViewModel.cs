@@ -49,9 +49,8 @@ namespace PribeMex.Common.UI.ViewModel
 
                 ServerConnection.SelectedRegion = SelectedRegion;
 
-                // Created on the first attempt only. Later attempts reuse that connector with the
-                // base address of the region chosen then.
-                Authentication = Authentication ?? new AuthenticationConnector(ServerConnection.GetSelectedRegionBaseAddress());
+                // Created on each attempt, with the base address of the region chosen now.
+                Authentication = new AuthenticationConnector(ServerConnection.GetSelectedRegionBaseAddress());
 
                 // Token is set and the window closed only on success. On any failure the dialog
                 // stays open for another try.

@@ -134,6 +134,10 @@ namespace PribeMex.Common.UI.ViewModel
                 // Throws if the store holds more than one task for the same source file.
                 SelectedTask = Tasks.SingleOrDefault(x => x.SourceFileId == initSourceFile.Id);
             }
+            else if (SelectedTask != null)
+            {
+                SelectedTask = Tasks.FirstOrDefault(x => x.Id == SelectedTask.Id);
+            }
 
             // A task is created only when none exists for the file and there is a schedule model
             // to build it from.
@@ -226,8 +230,8 @@ namespace PribeMex.Common.UI.ViewModel
             RaisePropertyChangedEvent(nameof(Tasks));
             MessageBox.Show("Saved", "Task Saved");
 
-            // Reloading replaces every task with a fresh instance from the store. Only
-            // _initSourceFile is used to reselect.
+            // Reloading replaces every task with a fresh instance from the store, and reselects
+            // the task of _initSourceFile, or else the same task.
             LoadTasks(_initSourceFile);
         }
 
@@ -436,9 +440,9 @@ namespace PribeMex.Common.UI.ViewModel
                 var foundFailedTask = _manager.GetTask(SelectedTask.Id);
 
                 // A node in the stored history that the in-memory task lacks was written during
-                // this run.
+                // this run; with no history in memory, every stored node was.
                 var failedNode = foundFailedTask?.History?.FirstOrDefault(x =>
-                    !SelectedTask.History.Any(y => y.Id.Equals(x.Id)));
+                    !(SelectedTask.History?.Any(y => y.Id.Equals(x.Id)) ?? false));
 
                 if (foundFailedTask != null)
                 {
@@ -460,7 +464,11 @@ namespace PribeMex.Common.UI.ViewModel
 
                         newHistoryNode.Result = ScheduledTaskResult.Failure;
                         newHistoryNode.ExportFinished = DateTime.Now;
-                        foundFailedTask.History.Add(newHistoryNode);
+                        // The run's own node is already in the stored history.
+                        if (newHistoryNode != failedNode)
+                        {
+                            foundFailedTask.History.Add(newHistoryNode);
+                        }
                         _manager.AddOrUpdateTask(foundFailedTask);
                     }
 
