@@ -120,7 +120,7 @@ namespace Prisalix.UI.Managers
 				_progWindowThread.IsBackground = true;
 				_progWindowThread.Name = @"Progress Window";
 				_progWindowThread.Start();
-				// Returns once the window is shown, so _progWindow is set for later calls, or has failed.
+				// Returns once the window is shown, so _progWindow is set for later calls, or failed to open.
 				_progressWindowWaitHandle.WaitOne();
 			}
 		}
