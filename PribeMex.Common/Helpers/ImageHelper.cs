@@ -5,7 +5,7 @@ using Prisalix.Revit.Ribbon;
 namespace PribeMex.Common.Helpers
 {
     /// <summary>
-    /// The images in src/Resources, compiled into this assembly as WPF resources.
+    /// The images in Resources, compiled into this assembly as WPF resources.
     /// </summary>
     public static class ImageHelper
     {
@@ -13,7 +13,7 @@ namespace PribeMex.Common.Helpers
         private static readonly ResourceImageService Images = new ResourceImageService();
 
         /// <summary>
-        /// ".Resources.Sync_16px.png" names src/Resources/Sync_16px.png.
+        /// ".Resources.Sync_16px.png" names Resources/Sync_16px.png.
         /// </summary>
         public static ImageSource PngImageSource(string resourceName)
         {
@@ -21,7 +21,7 @@ namespace PribeMex.Common.Helpers
         }
 
         /// <summary>
-        /// The pack URI of src/Resources/fileName, for a window's Icon.
+        /// The pack URI of Resources/fileName, for a window's Icon.
         /// </summary>
         public static string IcoImagePath(string fileName)
         {
@@ -30,7 +30,7 @@ namespace PribeMex.Common.Helpers
 
         private static Uri ResourceUri(string fileName)
         {
-            return Images.GetResourceImageUri(typeof(ImageHelper).Assembly, "src/Resources/" + fileName);
+            return Images.GetResourceImageUri(typeof(ImageHelper).Assembly, "Resources/" + fileName);
         }
     }
 }
