@@ -31,7 +31,7 @@ internal class ElementBaseBuilder
 
 	protected void InitElementDataModel(Document document, Element element, ElementDataModel elementDataModel)
 	{
-		elementDataModel.RvtCategory = element.Category?.Name ?? "NoCategoryFound";
+		elementDataModel.RvtCategory = element.Category?.Name ?? ElementDataModel.NoCategoryFound;
 		elementDataModel.RvtElementId = element.Id.IntegerValue;
 		elementDataModel.RvtGuid = element.UniqueId;
 		ElementId typeId = element.GetTypeId();

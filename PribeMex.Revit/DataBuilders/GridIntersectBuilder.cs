@@ -83,7 +83,7 @@ namespace PribeMex.Revit.DataBuilders
                 // Scaling the link transform by 304.8 turns feet into millimetres while also
                 // placing the curves in host coordinates, so the linked result needs no further
                 // conversion.
-                var scaleTransform = linkTransform.ScaleBasisAndOrigin(304.8);
+                var scaleTransform = linkTransform.ScaleBasisAndOrigin(DefinedConstants.FeetToMM);
                 curve1 = curve1.CreateTransformed(scaleTransform);
                 curve2 = curve2.CreateTransformed(scaleTransform);
             }
@@ -103,9 +103,9 @@ namespace PribeMex.Revit.DataBuilders
 
             // Host-only curves stay in feet, so the point is scaled here, e.g. 10 ft becomes 3048
             // mm.
-            var x = inter.XYZPoint.X * 304.8;
-            var y = inter.XYZPoint.Y * 304.8;
-            var z = inter.XYZPoint.Z * 304.8;
+            var x = inter.XYZPoint.X * DefinedConstants.FeetToMM;
+            var y = inter.XYZPoint.Y * DefinedConstants.FeetToMM;
+            var z = inter.XYZPoint.Z * DefinedConstants.FeetToMM;
             return new XYZ(x, y, z);
         }
     }

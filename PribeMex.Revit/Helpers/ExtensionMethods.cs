@@ -52,13 +52,13 @@ namespace PribeMex.Revit.Helpers
         /// Revit stores lengths in decimal feet; one foot is 304.8 mm, so 2.0 becomes 609.6.
         /// </summary>
         public static decimal FeetToMmConverter(this double value) {
-            return (decimal)(value * 304.8);
+            return (decimal)(value * DefinedConstants.FeetToMM);
         }
         /// <summary>
         /// Inverse of FeetToMmConverter: 609.6 mm becomes 2.0 ft.
         /// </summary>
         public static double MmToFeetConverter(this decimal value) {
-            return (double)(double)value / 304.8;
+            return (double)value / DefinedConstants.FeetToMM;
         }
 
         public static string IfEmpty(this string initial, string alternative )
