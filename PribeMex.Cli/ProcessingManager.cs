@@ -25,7 +25,7 @@ namespace PribeMex.Cli
             {
                 foreach (var task in _scheduleManager.GetAllTasksForNow(_timeTolerance, TimeSpan.Zero, DateTime.Now.DayOfWeek, false))
                 {
-                    var h = new Common.Models.ScheduledTaskHistoryModel
+                    var taskHistory = new Common.Models.ScheduledTaskHistoryModel
                     {
                         ScheduledDateTime = task.GetScheduledDateTime(),
                         ExportStarted = DateTime.Now,
@@ -52,21 +52,21 @@ namespace PribeMex.Cli
                             // failed in place of the new record.
                             if (!string.IsNullOrWhiteSpace(history?.ErrorMessage))
                             {
-                                h = history;
+                                taskHistory = history;
                             }
                             else
                             {
-                                h.ErrorMessage = "Process failed to finish, " + ex.Message;
+                                taskHistory.ErrorMessage = "Process failed to finish, " + ex.Message;
                             }
                             resultTask.History = resultTask.History ?? new List<Common.Models.ScheduledTaskHistoryModel>();
-                            h.Result = Common.Models.ScheduledTaskResult.Failure;
+                            taskHistory.Result = Common.Models.ScheduledTaskResult.Failure;
                             // The failed run counts as today's run, as the programs' own records do.
                             resultTask.IsNewSchedule = false;
-                            h.ExportFinished = DateTime.Now;
+                            taskHistory.ExportFinished = DateTime.Now;
                             // The run's own entry is already in the history.
-                            if (h != history)
+                            if (taskHistory != history)
                             {
-                                resultTask.History.Add(h);
+                                resultTask.History.Add(taskHistory);
                             }
                             _scheduleManager.AddOrUpdateTask(resultTask);
                         }

@@ -8,10 +8,10 @@ namespace PribeMex.Cli
         [STAThread]
         static void Main(string[] args)
         {
-            var p = new ProcessingManager();
-            p.Run();
+            var processingManager = new ProcessingManager();
+            processingManager.Run();
             // Any recorded failure makes the process exit with code -1.
-            if (p.Errors.Any())
+            if (processingManager.Errors.Any())
                 Environment.Exit(-1);
         }
     }

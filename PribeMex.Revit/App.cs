@@ -63,15 +63,15 @@ namespace PribeMex.Revit
                 // The prefix is matched case-sensitively here but case-insensitively in OnStartup,
                 // so a differently cased argument reaches this point and returns without running a
                 // task.
-                var projectGuid = Environment.GetCommandLineArgs().FirstOrDefault(x => x.Contains("--DeepSpaceRevitTask="));
-                if (projectGuid == null) return;
+                var taskArg = Environment.GetCommandLineArgs().FirstOrDefault(x => x.Contains("--DeepSpaceRevitTask="));
+                if (taskArg == null) return;
 
                 // Throws FormatException on a malformed value; the catch below logs it and Revit
                 // still closes.
-                Guid taskGuid = Guid.Parse(projectGuid.Replace("--DeepSpaceRevitTask=", string.Empty));
+                Guid taskGuid = Guid.Parse(taskArg.Replace("--DeepSpaceRevitTask=", string.Empty));
 
-                ScheduleManager sm = new ScheduleManager();
-                var task = sm.GetTask(taskGuid);
+                ScheduleManager scheduler = new ScheduleManager();
+                var task = scheduler.GetTask(taskGuid);
 
                 if (task == null) return;
 
@@ -83,8 +83,7 @@ namespace PribeMex.Revit
                         throw new Exception("Scheduled task was missing cloud project and model guid values");
                     }
 
-                    // Holds whichever regional path succeeded, despite the name.
-                    ModelPath cloudModelUS = null;
+                    ModelPath cloudModelPath = null;
 
                     //first attempt US by default
                     try
@@ -92,14 +91,14 @@ namespace PribeMex.Revit
                         // A model that is not in the US region raises CentralModelException, which
                         // triggers the EMEA retry; any other region fails both attempts and ends
                         // in the outer catch.
-                        cloudModelUS = ModelPathUtils.ConvertCloudGUIDsToCloudPath(
+                        cloudModelPath = ModelPathUtils.ConvertCloudGUIDsToCloudPath(
                             ModelPathUtils.CloudRegionUS,
                             task.CloudProjectGuid.Value,
                             task.CloudModelGuid.Value);
                     }
                     catch(Autodesk.Revit.Exceptions.CentralModelException)
                     {
-                        cloudModelUS = ModelPathUtils.ConvertCloudGUIDsToCloudPath(
+                        cloudModelPath = ModelPathUtils.ConvertCloudGUIDsToCloudPath(
                             ModelPathUtils.CloudRegionEMEA,
                             task.CloudProjectGuid.Value,
                             task.CloudModelGuid.Value);
@@ -107,7 +106,7 @@ namespace PribeMex.Revit
                     
                     // The false argument leaves linked documents closed, avoiding prompts during
                     // an unattended run.
-                    uiDoc = uiApp.OpenAndActivateDocument(cloudModelUS, new OpenOptions(), false);
+                    uiDoc = uiApp.OpenAndActivateDocument(cloudModelPath, new OpenOptions(), false);
 
                 }
                 else
@@ -211,15 +210,15 @@ namespace PribeMex.Revit
         {
             Task.Run(() => 
             {
-                System.Diagnostics.Process[] ps = System.Diagnostics.Process.GetProcessesByName("Revit");
+                System.Diagnostics.Process[] revitProcesses = System.Diagnostics.Process.GetProcessesByName("Revit");
 
                 System.Diagnostics.Process thisProcess = null;
 
                 // With several Revit processes, this one is chosen by its id; a window title could
                 // name another user's Revit, and an empty title names every one.
-                if (ps.Length > 1)
+                if (revitProcesses.Length > 1)
                 {
-                    foreach(var process in ps)
+                    foreach(var process in revitProcesses)
                     {
                         if (process.Id == System.Diagnostics.Process.GetCurrentProcess().Id)
                         {
@@ -230,7 +229,7 @@ namespace PribeMex.Revit
                 else
                 {
                     // Assumes at least one Revit process; the current process always qualifies.
-                    thisProcess = ps[0];
+                    thisProcess = revitProcesses[0];
                 }
 
                 // Repeated CloseMainWindow calls, one per second for five seconds, give Revit

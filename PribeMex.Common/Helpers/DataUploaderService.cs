@@ -16,7 +16,7 @@ namespace PribeMex.Common.Helpers
     {
         private const string ExtractLogEndPoint = "rvtExtractLogs";
         private readonly IItemsAsync _itemsAsync;
-        private readonly CancellationTokenSource _cancellationToken;
+        private readonly CancellationTokenSource _cancellationTokenSource;
         private readonly SourceFileModel _baseSourceFile;
         private readonly Queue<BuiltDataSet> _queue = new Queue<BuiltDataSet>();
         private readonly object _lock = new object();
@@ -34,10 +34,10 @@ namespace PribeMex.Common.Helpers
         /// Database and project are the base source file's; each set's own source file gives its
         /// file id.
         /// </summary>
-        public DataUploaderService(IItemsAsync itemsAsync, CancellationTokenSource cancellationToken, SourceFileModel baseSourceFile)
+        public DataUploaderService(IItemsAsync itemsAsync, CancellationTokenSource cancellationTokenSource, SourceFileModel baseSourceFile)
         {
             _itemsAsync = itemsAsync;
-            _cancellationToken = cancellationToken;
+            _cancellationTokenSource = cancellationTokenSource;
             _baseSourceFile = baseSourceFile;
         }
 
@@ -97,14 +97,14 @@ namespace PribeMex.Common.Helpers
                 BuiltDataSet dataSet;
                 lock (_lock)
                 {
-                    while (_running && _queue.Count == 0 && !_cancellationToken.IsCancellationRequested)
+                    while (_running && _queue.Count == 0 && !_cancellationTokenSource.IsCancellationRequested)
                     {
                         Monitor.Wait(_lock, 500);
                     }
 
                     // A stopped or cancelled upload drops what is still queued, so IsComplete turns
                     // true.
-                    if (!_running || _cancellationToken.IsCancellationRequested)
+                    if (!_running || _cancellationTokenSource.IsCancellationRequested)
                     {
                         DropQueue();
                         return;
@@ -147,9 +147,9 @@ namespace PribeMex.Common.Helpers
             var fileId = dataSet.SourceFileModel.Id;
             var crawlKey = dataSet.ExtractLogModel.RvtCrawlKey;
             _itemsAsync.UploadItems(_baseSourceFile.DatabaseId, _baseSourceFile.ProjectId, fileId, crawlKey,
-                Uploaded, dataSet.Models, dataSet.EndPoint, _cancellationToken);
+                Uploaded, dataSet.Models, dataSet.EndPoint, _cancellationTokenSource);
             _itemsAsync.UploadItems(_baseSourceFile.DatabaseId, _baseSourceFile.ProjectId, fileId, crawlKey,
-                Uploaded, new List<RvtExtractLogModel> { dataSet.ExtractLogModel }, ExtractLogEndPoint, _cancellationToken);
+                Uploaded, new List<RvtExtractLogModel> { dataSet.ExtractLogModel }, ExtractLogEndPoint, _cancellationTokenSource);
         }
 
         private void Uploaded(int count)

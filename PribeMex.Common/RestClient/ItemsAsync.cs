@@ -73,9 +73,9 @@ public class ItemsAsync : Http2ClientConnector, IItemsAsync
 
     public bool CancelDataDrop(int databaseId, int projectId, List<int> dataDropIds)
     {
-        var userNameContents = new StringContent(JsonConvert.SerializeObject(dataDropIds), Encoding.UTF8, "application/json");
+        var dataDropIdsContents = new StringContent(JsonConvert.SerializeObject(dataDropIds), Encoding.UTF8, "application/json");
         // Returns only whether the call succeeded; the response body is not read.
-        return Client.PostAsync($"api/database/{databaseId}/project/{projectId}/DataDrop/Cancel", userNameContents).Result.IsSuccessStatusCode;
+        return Client.PostAsync($"api/database/{databaseId}/project/{projectId}/DataDrop/Cancel", dataDropIdsContents).Result.IsSuccessStatusCode;
     }
 
     public ProjectModel GetProjectDetails(int databaseId, int projectId, int sourceFileId)

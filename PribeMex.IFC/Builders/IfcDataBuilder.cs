@@ -94,9 +94,9 @@ namespace PribeMex.IFC.Builders
 									{
 										// Nested single values are flattened into the parent
 										// property set name, so their nesting level is lost.
-										foreach (var pcp in propertyComplexProperty.HasProperties)
+										foreach (var nestedProperty in propertyComplexProperty.HasProperties)
 										{
-											if (pcp.Value is IfcPropertySingleValue propertySingleValue)
+											if (nestedProperty.Value is IfcPropertySingleValue propertySingleValue)
 											{
 												propertyItems.Add(AddSinglePropertyItem(objDef, propertySingleValue, propDef));
 											}

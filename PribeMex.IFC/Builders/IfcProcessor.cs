@@ -11,11 +11,11 @@ namespace PribeMex.IFC.Builders
 	internal class IfcProcessor
 	{
 		private DataUploaderService _dataUploaderService;
-		private readonly CancellationTokenSource _cancellationToken;
+		private readonly CancellationTokenSource _cancellationTokenSource;
 
 		public IfcProcessor()
 		{
-			_cancellationToken = new CancellationTokenSource();
+			_cancellationTokenSource = new CancellationTokenSource();
 		}
 
 		public void ProcessFiles(Prisalix.UI.Managers.IProgressManager progressManager,
@@ -42,7 +42,7 @@ namespace PribeMex.IFC.Builders
 		{
 			// A new uploader is created per file but shares one cancellation source across all
 			// files.
-			_dataUploaderService = new DataUploaderService(itemsAsync, _cancellationToken, sourceFileModel);
+			_dataUploaderService = new DataUploaderService(itemsAsync, _cancellationTokenSource, sourceFileModel);
 			_dataUploaderService.Start();
 
 			// Elements

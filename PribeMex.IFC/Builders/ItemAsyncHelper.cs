@@ -8,12 +8,12 @@ namespace PribeMex.IFC.Builders
 		public IItemsAsync GetItemAsync()
 		{
 			// No owner window handle is passed for the login.
-			var vbLogin = new LoginHelper(IntPtr.Zero);
-			if (!vbLogin.IsLoggedIn())
+			var loginHelper = new LoginHelper(IntPtr.Zero);
+			if (!loginHelper.IsLoggedIn())
 			{
 				// Sign-in happens before the stored token is read, so the token reflects this
 				// login.
-				vbLogin.Login(true, false);
+				loginHelper.Login(true, false);
 			}
 
 			// Setup rest connector

@@ -156,23 +156,23 @@ namespace PribeMex.IFC.UI
                 var itemsAsync = _itemAsyncHelper.GetItemAsync();
                 for (int i = 0; i < ofd.FileNames.Length; ++i)
                 {
-                    var fileName = ofd.FileNames[i];
-                    var filename = ofd.SafeFileNames[i];
-                    var sourceFiles = itemsAsync.GetSourceFilesByName(filename);
+                    var filePath = ofd.FileNames[i];
+                    var fileName = ofd.SafeFileNames[i];
+                    var sourceFiles = itemsAsync.GetSourceFilesByName(fileName);
                     // A name in several workspaces cannot be matched automatically, so the user
                     // picks; so does a name found nowhere.
                     if (sourceFiles.Count > 1)
                     {
                         MessageBox.Show("This file exists in multiple workspaces, please choose the one you want to save to.");
-                        Configure(filename, fileName);
+                        Configure(fileName, filePath);
                         continue;
                     }
                     if (sourceFiles.Count < 1)
                     {
-                        Configure(filename, fileName);
+                        Configure(fileName, filePath);
                         continue;
                     }
-                    AddSourceFileToUI(sourceFiles.Single(), filename, fileName);
+                    AddSourceFileToUI(sourceFiles.Single(), fileName, filePath);
                     // The first matched file fixes the workspace and project; later files keep
                     // that choice.
                     if (_databaseDetailModel == null || _project == null)

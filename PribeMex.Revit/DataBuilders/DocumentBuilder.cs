@@ -141,12 +141,12 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 			{
 				// OPTION_SET_ID holds the id of the option set that owns this option; its name, id
 				// and guid go into the Kind fields.
-				var ds = item.Document.GetElement(
+				var optionSet = item.Document.GetElement(
 					item.get_Parameter(BuiltInParameter.OPTION_SET_ID).AsElementId()
 				);
-				designOptionModel.ItemKind = ds.Name;
-				designOptionModel.KindElementId = ds.Id.IntegerValue;
-				designOptionModel.KindGuid = ds.UniqueId;
+				designOptionModel.ItemKind = optionSet.Name;
+				designOptionModel.KindElementId = optionSet.Id.IntegerValue;
+				designOptionModel.KindGuid = optionSet.UniqueId;
 			}
 			catch (Exception)
 			{
@@ -197,7 +197,7 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 	{
 		List<DocumentModel> result = [];
 
-		Units pUnits = Doc.GetUnits();
+		Units projectUnits = Doc.GetUnits();
 		// One entry is made per measurable spec, so the count follows the spec list of the running
 		// Revit version.
 		ISet<ForgeTypeId> specs = UnitUtils.GetAllMeasurableSpecs();
@@ -206,12 +206,12 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 		{
 			// The whole FormatOptions object is serialized to JSON and stored as the value;
 			// ItemKind holds the spec's TypeId string.
-			FormatOptions fo = pUnits.GetFormatOptions(spec);
+			FormatOptions formatOptions = projectUnits.GetFormatOptions(spec);
 			var documentModel = new DocumentModel
 			{
 				HarvestType = "ProjectUnits",
 				ItemKind = spec.TypeId,
-				ItemValue = JsonConvert.SerializeObject(fo)
+				ItemValue = JsonConvert.SerializeObject(formatOptions)
 			};
 			result.Add(documentModel);
 		}

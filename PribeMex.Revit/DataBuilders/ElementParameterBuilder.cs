@@ -109,23 +109,23 @@ internal class ElementParameterBuilder : ElementBaseBuilder, IBuilder
 		builtInCategories.Add(BuiltInCategory.OST_RoomTags);
 		builtInCategories.Add(BuiltInCategory.OST_ProjectInformation);
 
-		var test = new FilteredElementCollector(Doc)
+		var collector = new FilteredElementCollector(Doc)
 			.WhereElementIsNotElementType();
 
 		var multicatFilter = new ElementMulticategoryFilter(builtInCategories);
-		result.AddRange(test.WherePasses(multicatFilter));
+		result.AddRange(collector.WherePasses(multicatFilter));
 
 
-		var alterTest = new FilteredElementCollector(Doc)
+		var viewCollector = new FilteredElementCollector(Doc)
 			.OfClass(typeof(View));
 
-		var views = alterTest.ToElementIds().Select(x => x.IntegerValue);
+		var views = viewCollector.ToElementIds().Select(x => x.IntegerValue);
 
 		// Views are removed from the result by id because some view elements fall in the
 		// categories collected above.
-		List<Element> viewIds = result.Where(x => views.Contains(x.Id.IntegerValue)).ToList();
+		List<Element> viewsAsElements = result.Where(x => views.Contains(x.Id.IntegerValue)).ToList();
 
-		result = result.Except(viewIds).ToList();
+		result = result.Except(viewsAsElements).ToList();
 
 		return result;
 	}
@@ -161,9 +161,9 @@ internal class ElementParameterBuilder : ElementBaseBuilder, IBuilder
 					// through its Definition as a second try.
 					if (model.ParameterValue == null)
 					{
-						Parameter del = element.get_Parameter(parameter.Definition);
-						if (del != null)
-							model.ParameterValue = del.GetParameterAsString(element);
+						Parameter definitionParameter = element.get_Parameter(parameter.Definition);
+						if (definitionParameter != null)
+							model.ParameterValue = definitionParameter.GetParameterAsString(element);
 					}
 				}
 

@@ -33,31 +33,31 @@ namespace PribeMex.Revit.DataBuilders
             var docPath = Doc.PathName;
             // Cloud paths with these prefixes are resolved to a local file by the helper; other
             // paths containing "://" produce no row.
-            var isBim360Local = docPath.StartsWith("bim 360://", System.StringComparison.OrdinalIgnoreCase)
+            var isHubFile = docPath.StartsWith("bim 360://", System.StringComparison.OrdinalIgnoreCase)
                                 || docPath.StartsWith("Autodesk Docs://", System.StringComparison.OrdinalIgnoreCase);
-            if (!docPath.Contains("://") | isBim360Local)
+            if (!docPath.Contains("://") | isHubFile)
             {
-                var fileInfo = FileInfoHelper.GetFileInfo(docPath, isBim360Local, Doc);
+                var fileInfo = FileInfoHelper.GetFileInfo(docPath, isHubFile, Doc);
 
                 // Unsaved documents or missing files stop the extraction with an exception.
                 if (!File.Exists(fileInfo.FullName))
                     throw new System.Exception("File not found, please save the file and try again");
 
-                var bfi = BasicFileInfo.Extract(fileInfo.FullName);
+                var basicFileInfo = BasicFileInfo.Extract(fileInfo.FullName);
                 // Reflection is used because which of these properties exists depends on the API
                 // build; a missing or non-string value falls through to "Error".
-                var revitVersion = GetPropValue(bfi, "SavedInVersion") ?? GetPropValue(bfi, "Format") ?? "Error";
+                var revitVersion = GetPropValue(basicFileInfo, "SavedInVersion") ?? GetPropValue(basicFileInfo, "Format") ?? "Error";
 
                 var model = new SourceFileInfoModel
                 {
                     FileDateModified = fileInfo.LastWriteTimeUtc,
                     FileSizeMb = (decimal)fileInfo.Length / 1024 / 1024,
                     RevitBuildInfo = revitVersion,
-                    IsWorkShared = bfi.IsWorkshared,
-                    IsCentral = bfi.IsCentral,
-                    IsLocal = bfi.IsLocal,
-                    WorkSharedCentral = bfi.IsCentral && bfi.IsWorkshared,
-                    CentralLocation = bfi.CentralPath
+                    IsWorkShared = basicFileInfo.IsWorkshared,
+                    IsCentral = basicFileInfo.IsCentral,
+                    IsLocal = basicFileInfo.IsLocal,
+                    WorkSharedCentral = basicFileInfo.IsCentral && basicFileInfo.IsWorkshared,
+                    CentralLocation = basicFileInfo.CentralPath
                 };
                 models.Add(model);
             }

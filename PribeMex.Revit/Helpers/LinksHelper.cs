@@ -37,8 +37,8 @@ namespace PribeMex.Revit.Helpers
           string fileName = linkDoc != null ? Path.GetFileName(linkDoc.PathName) : elementType.Name;
           foreach (Document checkDoc in applicationDocuments)
           {
-            string w = Path.GetFileName(checkDoc.PathName);
-            if (w != null && w.Equals(fileName, System.StringComparison.InvariantCultureIgnoreCase))
+            string checkFileName = Path.GetFileName(checkDoc.PathName);
+            if (checkFileName != null && checkFileName.Equals(fileName, System.StringComparison.InvariantCultureIgnoreCase))
               linkedDocuments.Add(checkDoc);
           }
         }

@@ -30,7 +30,7 @@ namespace PribeMex.Revit.Helpers
         /// Created fresh at the start of each ProcessDocument run and disposed in its finally
         /// block, so a single instance only serves one run at a time.
         /// </summary>
-        private CancellationTokenSource _cancellationToken;
+        private CancellationTokenSource _cancellationTokenSource;
         /// <summary>
         /// Every data drop created in the current run, so closing the progress window can cancel
         /// all of them together.
@@ -77,7 +77,7 @@ namespace PribeMex.Revit.Helpers
             // when the user closed the window, not when the token was cancelled some other way.
             _manuallyClosed = true;
             _dataUploaderService.Stop();
-            _cancellationToken.Cancel();
+            _cancellationTokenSource.Cancel();
             // The whole id list goes to CancelDataDrop once for each element, so with three drops
             // the same call is made three times.
             _dataDropIds.ForEach(x =>
@@ -94,9 +94,9 @@ namespace PribeMex.Revit.Helpers
         {
             if (_itemsAsync.IsRoomDefining(databaseId, projectId, sourceFileModel.Id))
             {
-                var builder = new SpatialLocationBuilder(document, _progressStateModel, _cancellationToken.Token);
+                var builder = new SpatialLocationBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
                 var projectRoomElements = _itemsAsync.GetProjectRoomElements(databaseId, projectId, sourceFileModel.Id);
-                var roomBuilder = new RoomBuilder(document, _progressStateModel, _cancellationToken.Token);
+                var roomBuilder = new RoomBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
                 builder.Init(projectRoomElements, roomBuilder.GetRoomSpatialElements());
                 // The link instance comes from the host document, so the built locations can be
                 // placed relative to it.
@@ -117,7 +117,7 @@ namespace PribeMex.Revit.Helpers
                 // Cleared and recreated so that drops and cancellation from an earlier run cannot
                 // affect this one.
                 _dataDropIds.Clear();
-                _cancellationToken = new CancellationTokenSource();
+                _cancellationTokenSource = new CancellationTokenSource();
 
                 var projectFileManager = new ProjectFileManager(_document, _linkedDocs, _itemsAsync);
                 var projectInfo = projectFileManager.Get();
@@ -155,7 +155,7 @@ namespace PribeMex.Revit.Helpers
                     var dataDropId = _itemsAsync.CreateDataDrop(projectInfo.DatabaseId, projectInfo.ProjectId, username);
                     _dataDropIds.Add(dataDropId);
 
-                    _dataUploaderService = new DataUploaderService(_itemsAsync, _cancellationToken, baseSourceFile);
+                    _dataUploaderService = new DataUploaderService(_itemsAsync, _cancellationTokenSource, baseSourceFile);
                     _dataUploaderService.Start();
 
                     var count = 1;
@@ -172,7 +172,7 @@ namespace PribeMex.Revit.Helpers
                     var linkInstances = GetLinkInstances(_document);
 
                     var hasLinks = false;
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (_cancellationTokenSource.IsCancellationRequested)
                     {
                         throw new TaskCanceledException();
                     }
@@ -183,7 +183,7 @@ namespace PribeMex.Revit.Helpers
                         foreach (var linkedDocument in _linkedDocs)
                         {
                             _progressStateModel.PrependText = $"({count++}/{total})";
-                            if (_cancellationToken.IsCancellationRequested)
+                            if (_cancellationTokenSource.IsCancellationRequested)
                             {
                                 throw new OperationCanceledException();
                             }
@@ -206,7 +206,7 @@ namespace PribeMex.Revit.Helpers
                         }
                     }
 
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (_cancellationTokenSource.IsCancellationRequested)
                     {
                         throw new TaskCanceledException();
                     }
@@ -236,7 +236,7 @@ namespace PribeMex.Revit.Helpers
 
                         foreach (var doc in documentsToRunSpatialCheck)
                         {
-                            if (_cancellationToken.IsCancellationRequested)
+                            if (_cancellationTokenSource.IsCancellationRequested)
                             {
                                 throw new TaskCanceledException();
                             }
@@ -249,7 +249,7 @@ namespace PribeMex.Revit.Helpers
                         UploadRemainingItems();
                     }
 
-                    if (_cancellationToken.IsCancellationRequested)
+                    if (_cancellationTokenSource.IsCancellationRequested)
                     {
                         throw new TaskCanceledException();
                     }
@@ -271,7 +271,7 @@ namespace PribeMex.Revit.Helpers
             {
                 // Drops are cancelled only when cancellation came from the user closing the
                 // window. Failures that do not cancel the token leave the drops as they are.
-                if (_cancellationToken.IsCancellationRequested && _manuallyClosed)
+                if (_cancellationTokenSource.IsCancellationRequested && _manuallyClosed)
                 {
                     _dataDropIds.ForEach(x =>
                     {
@@ -279,7 +279,7 @@ namespace PribeMex.Revit.Helpers
                     });
                 }
 
-                _cancellationToken.Dispose();
+                _cancellationTokenSource.Dispose();
                 _progressManager.ProgressManagerClose -= CancelProcess;
             }
         }
@@ -330,48 +330,48 @@ namespace PribeMex.Revit.Helpers
         {
             // With changed-only on, a file whose last sync is newer than its last write is skipped
             // entirely.
-            if (IsThisDocumentSyncUpdateToDate(document, sourceFileModel))
+            if (IsThisDocumentSyncUpToDate(document, sourceFileModel))
             {
                 return;
             }
 
             _progressStateModel.AppendText = "'" + System.IO.Path.GetFileName(document.PathName) + "'";
 
-            var revitDocumentBuilder = new DocumentBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var revitDocumentBuilder = new DocumentBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(revitDocumentBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var federatedLinksBuilder = new FederatedLinksBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var federatedLinksBuilder = new FederatedLinksBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(federatedLinksBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var documentSiteCompabilityBuilder = new DocumentSiteCompabilityBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var documentSiteCompabilityBuilder = new DocumentSiteCompabilityBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             documentSiteCompabilityBuilder.SetLinkedDoc(linkedDocuments);
             _dataUploaderService.AddItem(documentSiteCompabilityBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
             var revitLinkInstance = document.GetDocumentRevitLinkInstance(parentDoc);
 
-            var gridIntersectBuilder = new GridIntersectBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var gridIntersectBuilder = new GridIntersectBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(gridIntersectBuilder.BuildDataSet(revitLinkInstance, sourceFileModel, dataDropId));
 
-            var viewBuilder = new ViewBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var viewBuilder = new ViewBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(viewBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var sheetBuilder = new SheetBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var sheetBuilder = new SheetBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(sheetBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
             // Source File Info Items
-            var sourceFileInfoBuilder = new SourceFileInfoBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var sourceFileInfoBuilder = new SourceFileInfoBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(sourceFileInfoBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var sourceFileInfoCloudBuilder = new SourceFileInfoCloudBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var sourceFileInfoCloudBuilder = new SourceFileInfoCloudBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(sourceFileInfoCloudBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
             //Revit Warnings
-            var revitWarningBuilder = new RevitWarningBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var revitWarningBuilder = new RevitWarningBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(revitWarningBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var elementParameterBuilder = new ElementParameterBuilder(document, _progressStateModel, _cancellationToken.Token, _skipAnnotation, _annotationCategories);
+            var elementParameterBuilder = new ElementParameterBuilder(document, _progressStateModel, _cancellationTokenSource.Token, _skipAnnotation, _annotationCategories);
             _dataUploaderService.AddItem(elementParameterBuilder.BuildDataSet(null, sourceFileModel, dataDropId));
 
-            var monitoredElementsBuilder = new MonitoredElementsBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var monitoredElementsBuilder = new MonitoredElementsBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
             _dataUploaderService.AddItem(monitoredElementsBuilder.BuildDataSet(null, sourceFileModel, dataDropId, _allSourceFilesInProject));
         }
 
@@ -379,7 +379,7 @@ namespace PribeMex.Revit.Helpers
         /// Returns false, meaning process the file, unless changed-only is on and the source file
         /// has been synced before.
         /// </summary>
-        private bool IsThisDocumentSyncUpdateToDate(Document document, SourceFileModel sourceFileModel)
+        private bool IsThisDocumentSyncUpToDate(Document document, SourceFileModel sourceFileModel)
         {
             if (!_processChangedOnly)
             {
@@ -401,14 +401,14 @@ namespace PribeMex.Revit.Helpers
 
         private void ProcessElementAndRoomBuilder(Document document, RevitLinkInstance revitLinkInstance, SourceFileModel sourceFileModel, int dataDropId)
         {
-            if (IsThisDocumentSyncUpdateToDate(document, sourceFileModel))
+            if (IsThisDocumentSyncUpToDate(document, sourceFileModel))
             {
                 return;
             }
 
-            var categoryElementBuilder = new CategoryElementBuilder(document, _progressStateModel, _cancellationToken.Token);
-            var familyElementBuilder = new FamilyInstanceElementBuilder(document, _progressStateModel, _cancellationToken.Token);
-            var roomBuilder = new RoomBuilder(document, _progressStateModel, _cancellationToken.Token);
+            var categoryElementBuilder = new CategoryElementBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
+            var familyElementBuilder = new FamilyInstanceElementBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
+            var roomBuilder = new RoomBuilder(document, _progressStateModel, _cancellationTokenSource.Token);
 
             _dataUploaderService.AddItem(roomBuilder.BuildDataSet(revitLinkInstance, sourceFileModel, dataDropId));
             _dataUploaderService.AddItem(familyElementBuilder.BuildDataSet(revitLinkInstance, sourceFileModel, dataDropId));

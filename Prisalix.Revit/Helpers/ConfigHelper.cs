@@ -32,10 +32,10 @@ namespace Prisalix.Revit.Helpers
         private static System.Configuration.Configuration GetConfig(string assemblyLocation)
         {
             // For "C:\Addins\Tool.dll" this opens "C:\Addins\Tool.dll.config".
-            var configuratonFilePath = assemblyLocation + ".config";
+            var configurationFilePath = assemblyLocation + ".config";
 
             var map = new ExeConfigurationFileMap();
-            map.ExeConfigFilename = configuratonFilePath;
+            map.ExeConfigFilename = configurationFilePath;
 
             var config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None );
 

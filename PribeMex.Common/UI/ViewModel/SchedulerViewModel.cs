@@ -310,7 +310,7 @@ namespace PribeMex.Common.UI.ViewModel
 
         private string GetNextExport()
         {
-            var now = DateTime.Now.DayOfWeek;
+            var today = DateTime.Now.DayOfWeek;
             // This is evaluated before the null check, so the picker strings must already parse
             // even when no task is selected.
             var selectedTaskTimeOfDay = Get24HourTimespan();
@@ -326,12 +326,12 @@ namespace PribeMex.Common.UI.ViewModel
             // Eight iterations, today through the same weekday next week. Example: on Monday at
             // 10:00 with a Monday 09:00 task, today's slot has passed, so next Monday is returned.
             // Returns empty when no weekday is flagged.
-            for (var day = now; day < now + 8; day++)
+            for (var day = today; day < today + 8; day++)
             {
                 // day runs up to 13, so it is wrapped back into the 0 to 6 DayOfWeek range.
-                var isCorrectDay = (DayOfWeek)((int)day % 7);
+                var dayOfWeek = (DayOfWeek)((int)day % 7);
                 var displayTime = possibleExport.CompareTo(DateTime.Now) >= 0;
-                switch (isCorrectDay)
+                switch (dayOfWeek)
                 {
                     case DayOfWeek.Monday:
                         if (SelectedTask.ScheduledMonday && displayTime)
