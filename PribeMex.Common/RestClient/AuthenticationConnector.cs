@@ -34,8 +34,7 @@ public class AuthenticationConnector : Http2ClientConnector
         var jsonPayload = new User { Username = userName, Password = password };
         var json = JsonConvert.SerializeObject(jsonPayload);
         var data = new StringContent(json, Encoding.UTF8, "application/json");
-        var resultTask = Client.PostAsync("api/tokens/authenticate", data);
-        var response = resultTask.Result;
+        var response = Client.PostAsync("api/tokens/authenticate", data).Result;
         var result = response.Content.ReadAsStringAsync().Result;
         // Only a 400 is let through among failure codes, since that is the one carrying a denial
         // message; any other failure becomes an AuthenticationException.
@@ -66,8 +65,7 @@ public class AuthenticationConnector : Http2ClientConnector
     {
         Client.DefaultRequestHeaders.Authorization =
             new AuthenticationHeaderValue("Bearer", token);
-        var resultTask = Client.GetAsync($"api/tokens/{dbId}/init");
-        var response = resultTask.Result;
+        var response = Client.GetAsync($"api/tokens/{dbId}/init").Result;
         if (response.IsSuccessStatusCode)
         {
             var result = response.Content.ReadAsStringAsync().Result;

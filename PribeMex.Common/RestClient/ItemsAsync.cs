@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -192,10 +191,8 @@ public class ItemsAsync : Http2ClientConnector, IItemsAsync
     {
         var chunkJson = JsonConvert.SerializeObject(chunk, js);
         var data = new StringContent(chunkJson, Encoding.UTF8, "application/json");
-        var chunkTimer = Stopwatch.StartNew();
         var response = Client.PostAsync(url, data).Result;
         response.EnsureSuccessStatusCode();
-        chunkTimer.Stop();
         return response;
     }
 

@@ -55,7 +55,7 @@ namespace PribeMex.Revit.DataBuilders
             {
                 // Assumes each category id is a built-in value. Any id that is not one is still
                 // cast, giving an enum value with no name.
-                allCategories.Add((BuiltInCategory)System.Enum.ToObject(typeof(BuiltInCategory), category.Id.IntegerValue));
+                allCategories.Add((BuiltInCategory)category.Id.IntegerValue);
             }
 
             var allTypes = new FilteredElementCollector(Doc)

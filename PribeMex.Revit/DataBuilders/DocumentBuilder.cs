@@ -163,8 +163,7 @@ internal class DocumentBuilder : ElementBaseBuilder, IBuilder
 	{
 		var result = new List<DocumentModel>();
 		var collector = new FilteredElementCollector(Doc);
-		var ele = collector.OfClass(typeof(Family)).ToElements();
-		var families = ele.Cast<Family>();
+		var families = collector.OfClass(typeof(Family)).ToElements().Cast<Family>();
 		foreach (Family? family in families)
 		{
 			var familyModel = new DocumentModel

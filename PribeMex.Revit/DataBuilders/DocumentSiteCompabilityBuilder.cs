@@ -55,8 +55,7 @@ internal class DocumentSiteCompabilityBuilder : ElementBaseBuilder, IBuilder
 			result.Add(siteCompatibility);
 		}
 
-		var dataSet = new Lib.Dto.BuiltDataSet(result, harvestInfo, "documentSiteCompatibilities", sourceFileModel);
-		return dataSet;
+		return new Lib.Dto.BuiltDataSet(result, harvestInfo, "documentSiteCompatibilities", sourceFileModel);
 	}
 
 	/// <summary>

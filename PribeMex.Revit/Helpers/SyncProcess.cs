@@ -319,7 +319,7 @@ namespace PribeMex.Revit.Helpers
             var categoryCollector = new Autodesk.Revit.DB.FilteredElementCollector(doc);
             return categoryCollector.OfCategory(Autodesk.Revit.DB.BuiltInCategory.OST_RvtLinks)
                 .OfClass(typeof(RevitLinkInstance))
-                .ToElements().ToList().Cast<RevitLinkInstance>().ToList();
+                .ToElements().Cast<RevitLinkInstance>().ToList();
         }
 
         /// <summary>

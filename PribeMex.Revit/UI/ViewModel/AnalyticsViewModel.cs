@@ -35,10 +35,10 @@ namespace PribeMex.Revit.UI.ViewModel
 
         public AnalyticsViewModel(ProjectLoadResult projectLoadResult)
         {
-            this.OpenProjectDashBoardCommand = new Prisalix.UI.Helpers.RelayCommand(new Action<object>(OpenProjectDashBoard));
-            this.WorkspaceTCommand = new Prisalix.UI.Helpers.RelayCommand(new Action<object>(OpenWorkspaceTemplate));
-            this.ProjectTCommand = new Prisalix.UI.Helpers.RelayCommand(new Action<object>(OpenProjectTemplate));
-            this.ModelTCommand = new Prisalix.UI.Helpers.RelayCommand(new Action<object>(OpenModelTemplate));
+            this.OpenProjectDashBoardCommand = new Prisalix.UI.Helpers.RelayCommand(OpenProjectDashBoard);
+            this.WorkspaceTCommand = new Prisalix.UI.Helpers.RelayCommand(OpenWorkspaceTemplate);
+            this.ProjectTCommand = new Prisalix.UI.Helpers.RelayCommand(OpenProjectTemplate);
+            this.ModelTCommand = new Prisalix.UI.Helpers.RelayCommand(OpenModelTemplate);
 
             this.Project = projectLoadResult.ProjectModel;
             // Requires ProjectFileModel and ItemsAsync to be set; DatabaseDetail must be non-null
