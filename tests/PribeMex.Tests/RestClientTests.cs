@@ -9,9 +9,9 @@ using Xunit;
 namespace PribeMex.Tests
 {
     /// <summary>
-    /// L3 through ItemsAsync and AuthenticationConnector against the hosted stand-in server. Its seed
-    /// holds workspace 1 with projects 10 and 11, and workspace 2 with project 20. Each test saves
-    /// files under names of its own, as the server is shared.
+    /// Sign-in and every server call, through ItemsAsync and AuthenticationConnector, against the
+    /// hosted stand-in server. Its seed holds workspace 1 with projects 10 and 11, and workspace 2
+    /// with project 20. Each test saves files under names of its own, as the server is shared.
     /// </summary>
     [Collection("Server")]
     public class RestClientTests
