@@ -160,7 +160,7 @@ public class ItemsAsync : Http2ClientConnector, IItemsAsync
     {
         var chunker = new ChunkItem<T>();
         // Null properties are left out of the JSON to keep chunk bodies smaller.
-        var js = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
+        var serializerSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
         
         var chunks = chunker.Chunk(data, UploadChunkSize);
         try
@@ -172,7 +172,7 @@ public class ItemsAsync : Http2ClientConnector, IItemsAsync
                 // and the method then returns quietly without throwing.
                 if (source.IsCancellationRequested) { return; }
                 // Each chunk is retried on its own so a failure does not resend earlier chunks.
-                RetryApiAction(() => PushChunk(chunk, js, url));
+                RetryApiAction(() => PushChunk(chunk, serializerSettings, url));
                 uploadProgress.Invoke(chunk.Count);
             }
         }
@@ -187,9 +187,9 @@ public class ItemsAsync : Http2ClientConnector, IItemsAsync
         }
     }
 
-    private HttpResponseMessage PushChunk<T>(List<T> chunk, JsonSerializerSettings js, string url)
+    private HttpResponseMessage PushChunk<T>(List<T> chunk, JsonSerializerSettings serializerSettings, string url)
     {
-        var chunkJson = JsonConvert.SerializeObject(chunk, js);
+        var chunkJson = JsonConvert.SerializeObject(chunk, serializerSettings);
         var data = new StringContent(chunkJson, Encoding.UTF8, "application/json");
         var response = Client.PostAsync(url, data).Result;
         response.EnsureSuccessStatusCode();

@@ -224,9 +224,9 @@ namespace PribeMex.IFC.UI
                 // request failures are ignored.
                 if(ex.Message.Contains("401"))
                 {
-                    var lh = new LoginHelper(IntPtr.Zero);
-                    lh.ClearCredentials();
-                    lh.Login(false, false);
+                    var loginHelper = new LoginHelper(IntPtr.Zero);
+                    loginHelper.ClearCredentials();
+                    loginHelper.Login(false, false);
                 }
             }
             catch(Exception ex)

@@ -30,8 +30,8 @@ namespace Prisalix.Revit.Configuration
             {
                 // Retries with "%20" turned back into spaces, for install paths such as "Program
                 // Files".
-                var s = uri.AbsolutePath.Replace("%20", " ");
-                config = ConfigurationManager.OpenExeConfiguration(s);
+                var unescapedPath = uri.AbsolutePath.Replace("%20", " ");
+                config = ConfigurationManager.OpenExeConfiguration(unescapedPath);
 
             }
 

@@ -80,9 +80,9 @@ namespace Prisalix.Revit.Configuration
 
                     if (entity.Schema != null)
                     {
-                        var hasFieldId = entity.Schema.GetField(FieldId);
+                        var field = entity.Schema.GetField(FieldId);
 
-                        var retrievedData = entity.Get<string>(hasFieldId);
+                        var retrievedData = entity.Get<string>(field);
                         result = JsonConvert.DeserializeObject<T>(retrievedData);
                     }
                 }
@@ -195,9 +195,9 @@ namespace Prisalix.Revit.Configuration
 
                 var entity = GetCreateStringEntity(element, schemaId, schemaName);
 
-                var hasFieldId = entity.Schema.GetField(FieldId);
+                var field = entity.Schema.GetField(FieldId);
 
-                entity.Set<String>(hasFieldId, stringAsJson);
+                entity.Set<String>(field, stringAsJson);
                 // SetEntity replaces any earlier value stored under this schema on the element.
                 element.SetEntity(entity);
 

@@ -6,8 +6,9 @@ public partial class SchedulerWindow
 {
     public SchedulerWindow()
     {
-        // The behavior instance is created and then dropped, never attached to anything.
-        var cb = new ConditionBehavior();
+        // Constructing a behavior type forces Microsoft.Xaml.Behaviors to load before the XAML that
+        // references it is parsed.
+        var behavior = new ConditionBehavior();
         InitializeComponent();
     }
 }

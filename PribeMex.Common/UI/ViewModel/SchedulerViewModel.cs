@@ -330,53 +330,53 @@ namespace PribeMex.Common.UI.ViewModel
             {
                 // day runs up to 13, so it is wrapped back into the 0 to 6 DayOfWeek range.
                 var dayOfWeek = (DayOfWeek)((int)day % 7);
-                var displayTime = possibleExport.CompareTo(DateTime.Now) >= 0;
+                var isUpcoming = possibleExport.CompareTo(DateTime.Now) >= 0;
                 switch (dayOfWeek)
                 {
                     case DayOfWeek.Monday:
-                        if (SelectedTask.ScheduledMonday && displayTime)
+                        if (SelectedTask.ScheduledMonday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Tuesday:
-                        if (SelectedTask.ScheduledTuesday && displayTime)
+                        if (SelectedTask.ScheduledTuesday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Wednesday:
-                        if (SelectedTask.ScheduledWednesday && displayTime)
+                        if (SelectedTask.ScheduledWednesday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Thursday:
-                        if (SelectedTask.ScheduledThursday && displayTime)
+                        if (SelectedTask.ScheduledThursday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Friday:
-                        if (SelectedTask.ScheduledFriday && displayTime)
+                        if (SelectedTask.ScheduledFriday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Saturday:
-                        if (SelectedTask.ScheduledSaturday && displayTime)
+                        if (SelectedTask.ScheduledSaturday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }
 
                         break;
                     case DayOfWeek.Sunday:
-                        if (SelectedTask.ScheduledSunday && displayTime)
+                        if (SelectedTask.ScheduledSunday && isUpcoming)
                         {
                             return possibleExport.ToString(dateFormat);
                         }

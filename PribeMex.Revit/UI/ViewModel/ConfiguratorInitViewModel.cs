@@ -117,12 +117,12 @@ public class ConfiguratorInitViewModel
     {
         try
         {
-            var output = _itemsAsync.GetProjects(dbId).OrderBy(x => x.Name).ToList();
+            var projects = _itemsAsync.GetProjects(dbId).OrderBy(x => x.Name).ToList();
             // The list is cleared only after the fetch succeeds, so a failed call keeps the old
             // options and shows the error.
             ProjectOptions.Clear();
 
-            foreach (var projectModel in output)
+            foreach (var projectModel in projects)
             {
                 ProjectOptions.Add(projectModel);
             }

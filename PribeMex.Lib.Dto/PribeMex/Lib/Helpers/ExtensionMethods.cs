@@ -9,10 +9,10 @@ namespace PribeMex.Lib.Helpers
         /// </summary>
         public static string CleanString(this string value)
         {
-            var temp = Regex.Replace(value, @"[^\u0000-\u007F]+", string.Empty);
+            var cleaned = Regex.Replace(value, @"[^\u0000-\u007F]+", string.Empty);
             // Results that are empty or only whitespace become null, e.g. an input of only
             // accented letters.
-            return string.IsNullOrWhiteSpace(temp) ? null : temp;
+            return string.IsNullOrWhiteSpace(cleaned) ? null : cleaned;
         }
 
         public static int BoolToInt(this bool valueToConvert)
