@@ -50,32 +50,32 @@ namespace GeometryGym.STEP
 	{
 		public readonly List<StepTyped> Header = new List<StepTyped>();
 		public readonly List<KeyValuePair<int, StepTyped>> Instances = new List<KeyValuePair<int, StepTyped>>();
-		private readonly string _s;
-		private int _p;
+		private readonly string _text;
+		private int _pos;
 
 		public StepFile(string text)
 		{
-			_s = text;
+			_text = text;
 			if (Word() != "ISO-10303-21") throw Error("not an ISO-10303-21 file");
 			Expect(';');
 			string section = null;
 			while (true)
 			{
 				Skip();
-				if (_p >= _s.Length) throw Error("unexpected end of file");
-				if (_s[_p] == '#')
+				if (_pos >= _text.Length) throw Error("unexpected end of file");
+				if (_text[_pos] == '#')
 				{
 					if (section != "DATA") throw Error("instance outside DATA");
-					_p++;
+					_pos++;
 					var id = int.Parse(Word(), CultureInfo.InvariantCulture);
 					Expect('=');
 					Skip();
-					var body = _s[_p] == '(' ? Complex() : Value() as StepTyped ?? throw Error("instance expected");
+					var body = _text[_pos] == '(' ? Complex() : Value() as StepTyped ?? throw Error("instance expected");
 					Expect(';');
 					Instances.Add(new KeyValuePair<int, StepTyped>(id, body));
 					continue;
 				}
-				var start = _p;
+				var start = _pos;
 				var word = Word();
 				if (word == "END-ISO-10303-21") break;
 				if (word == "ENDSEC") section = null;
@@ -83,11 +83,11 @@ namespace GeometryGym.STEP
 				{
 					section = word;
 					Skip();
-					if (_s[_p] == '(') List(); // DATA may name its schema
+					if (_text[_pos] == '(') List(); // DATA may name its schema
 				}
 				else if (section == "HEADER")
 				{
-					_p = start;
+					_pos = start;
 					Header.Add(Value() as StepTyped);
 				}
 				else throw Error("unexpected " + word);
@@ -98,20 +98,20 @@ namespace GeometryGym.STEP
 		private FormatException Error(string msg)
 		{
 			var line = 1;
-			for (var i = 0; i < _p && i < _s.Length; i++) if (_s[i] == '\n') line++;
+			for (var i = 0; i < _pos && i < _text.Length; i++) if (_text[i] == '\n') line++;
 			return new FormatException($"STEP: {msg} at line {line}");
 		}
 
 		private void Skip()
 		{
-			while (_p < _s.Length)
+			while (_pos < _text.Length)
 			{
-				if (char.IsWhiteSpace(_s[_p])) _p++;
-				else if (_s[_p] == '/' && _p + 1 < _s.Length && _s[_p + 1] == '*')
+				if (char.IsWhiteSpace(_text[_pos])) _pos++;
+				else if (_text[_pos] == '/' && _pos + 1 < _text.Length && _text[_pos + 1] == '*')
 				{
-					var end = _s.IndexOf("*/", _p + 2, StringComparison.Ordinal);
+					var end = _text.IndexOf("*/", _pos + 2, StringComparison.Ordinal);
 					if (end < 0) throw Error("open comment");
-					_p = end + 2;
+					_pos = end + 2;
 				}
 				else break;
 			}
@@ -120,17 +120,17 @@ namespace GeometryGym.STEP
 		private void Expect(char c)
 		{
 			Skip();
-			if (_p >= _s.Length || _s[_p] != c) throw Error("'" + c + "' expected");
-			_p++;
+			if (_pos >= _text.Length || _text[_pos] != c) throw Error("'" + c + "' expected");
+			_pos++;
 		}
 
 		private string Word()
 		{
 			Skip();
-			var start = _p;
-			while (_p < _s.Length && (char.IsLetterOrDigit(_s[_p]) || _s[_p] == '_' || _s[_p] == '-')) _p++;
-			if (start == _p) throw Error("name expected");
-			return _s.Substring(start, _p - start).ToUpperInvariant();
+			var start = _pos;
+			while (_pos < _text.Length && (char.IsLetterOrDigit(_text[_pos]) || _text[_pos] == '_' || _text[_pos] == '-')) _pos++;
+			if (start == _pos) throw Error("name expected");
+			return _text.Substring(start, _pos - start).ToUpperInvariant();
 		}
 
 		private List<object> List()
@@ -138,12 +138,12 @@ namespace GeometryGym.STEP
 			Expect('(');
 			var items = new List<object>();
 			Skip();
-			if (_p < _s.Length && _s[_p] == ')') { _p++; return items; }
+			if (_pos < _text.Length && _text[_pos] == ')') { _pos++; return items; }
 			while (true)
 			{
 				items.Add(Value());
 				Skip();
-				if (_p < _s.Length && _s[_p] == ',') { _p++; continue; }
+				if (_pos < _text.Length && _text[_pos] == ',') { _pos++; continue; }
 				Expect(')');
 				return items;
 			}
@@ -155,7 +155,7 @@ namespace GeometryGym.STEP
 			Expect('(');
 			var names = new List<string>();
 			var args = new List<object>();
-			for (Skip(); _p < _s.Length && _s[_p] != ')'; Skip())
+			for (Skip(); _pos < _text.Length && _text[_pos] != ')'; Skip())
 			{
 				names.Add(Word());
 				args.AddRange(List());
@@ -167,27 +167,27 @@ namespace GeometryGym.STEP
 		private object Value()
 		{
 			Skip();
-			if (_p >= _s.Length) throw Error("value expected");
-			var c = _s[_p];
+			if (_pos >= _text.Length) throw Error("value expected");
+			var c = _text[_pos];
 			switch (c)
 			{
-				case '$': _p++; return null;
-				case '*': _p++; return StepDerived.Value;
-				case '#': _p++; return new StepRef(int.Parse(Word(), CultureInfo.InvariantCulture));
+				case '$': _pos++; return null;
+				case '*': _pos++; return StepDerived.Value;
+				case '#': _pos++; return new StepRef(int.Parse(Word(), CultureInfo.InvariantCulture));
 				case '\'': return Text();
 				case '(': return List();
 				case '.':
 				case '"':
-					var end = _s.IndexOf(c, _p + 1);
+					var end = _text.IndexOf(c, _pos + 1);
 					if (end < 0) throw Error("open " + (c == '.' ? "enumeration" : "binary"));
-					var v = _s.Substring(_p + 1, end - _p - 1);
-					_p = end + 1;
+					var v = _text.Substring(_pos + 1, end - _pos - 1);
+					_pos = end + 1;
 					return c == '.' ? new StepEnum(v) : (object)v;
 			}
 			if (char.IsLetter(c) || c == '_') return new StepTyped(Word(), List());
-			var start = _p;
-			while (_p < _s.Length && (char.IsDigit(_s[_p]) || "+-.Ee".IndexOf(_s[_p]) >= 0)) _p++;
-			if (!double.TryParse(_s.Substring(start, _p - start), NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
+			var start = _pos;
+			while (_pos < _text.Length && (char.IsDigit(_text[_pos]) || "+-.Ee".IndexOf(_text[_pos]) >= 0)) _pos++;
+			if (!double.TryParse(_text.Substring(start, _pos - start), NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
 				throw Error("bad value");
 			return d;
 		}
@@ -197,37 +197,37 @@ namespace GeometryGym.STEP
 		private string Text()
 		{
 			var sb = new StringBuilder();
-			for (_p++; ; _p++)
+			for (_pos++; ; _pos++)
 			{
-				if (_p >= _s.Length) throw Error("open string");
-				var c = _s[_p];
+				if (_pos >= _text.Length) throw Error("open string");
+				var c = _text[_pos];
 				if (c == '\'')
 				{
-					if (_p + 1 < _s.Length && _s[_p + 1] == '\'') { sb.Append('\''); _p++; continue; }
-					_p++;
+					if (_pos + 1 < _text.Length && _text[_pos + 1] == '\'') { sb.Append('\''); _pos++; continue; }
+					_pos++;
 					return sb.ToString();
 				}
 				if (c == '\r' || c == '\n') continue;
 				if (c != '\\') { sb.Append(c); continue; }
-				if (At("\\\\")) { sb.Append('\\'); _p += 1; }
-				else if (At("\\S\\")) { sb.Append((char)(_s[_p + 3] + 128)); _p += 3; }
-				else if (At("\\P")) _p += 3;
-				else if (At("\\X\\")) { sb.Append((char)Hex(_p + 3, 2)); _p += 4; }
+				if (At("\\\\")) { sb.Append('\\'); _pos += 1; }
+				else if (At("\\S\\")) { sb.Append((char)(_text[_pos + 3] + 128)); _pos += 3; }
+				else if (At("\\P")) _pos += 3;
+				else if (At("\\X\\")) { sb.Append((char)Hex(_pos + 3, 2)); _pos += 4; }
 				else if (At("\\X2\\") || At("\\X4\\"))
 				{
-					var n = _s[_p + 2] == '2' ? 4 : 8;
-					for (_p += 4; !At("\\X0\\"); _p += n) sb.Append(n == 4 ? ((char)Hex(_p, 4)).ToString() : char.ConvertFromUtf32(Hex(_p, 8)));
-					_p += 3;
+					var n = _text[_pos + 2] == '2' ? 4 : 8;
+					for (_pos += 4; !At("\\X0\\"); _pos += n) sb.Append(n == 4 ? ((char)Hex(_pos, 4)).ToString() : char.ConvertFromUtf32(Hex(_pos, 8)));
+					_pos += 3;
 				}
 				else sb.Append(c);
 			}
 		}
 
-		private bool At(string s) => _p + s.Length <= _s.Length && string.CompareOrdinal(_s, _p, s, 0, s.Length) == 0;
+		private bool At(string s) => _pos + s.Length <= _text.Length && string.CompareOrdinal(_text, _pos, s, 0, s.Length) == 0;
 
 		private int Hex(int at, int n)
 		{
-			if (at + n > _s.Length || !int.TryParse(_s.Substring(at, n), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
+			if (at + n > _text.Length || !int.TryParse(_text.Substring(at, n), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
 				throw Error("bad encoded character");
 			return v;
 		}
