@@ -159,7 +159,7 @@ namespace PribeMex.Common.UI.ViewModel
                 return task;
             }
 
-            var newTask = InitDefaultRevitTask(baseScheduleModel, initSourceFile);
+            var newTask = InitDefaultTask(baseScheduleModel, initSourceFile);
 
             Tasks.Add(newTask);
 
@@ -278,7 +278,7 @@ namespace PribeMex.Common.UI.ViewModel
             }
         }
 
-        private ScheduledTaskModel InitDefaultRevitTask(BaseScheduleModel scheduleModel,
+        private ScheduledTaskModel InitDefaultTask(BaseScheduleModel scheduleModel,
             Lib.Dto.SourceFileModel sourceFileModel)
         {
             var task = new ScheduledTaskModel();
